@@ -1,0 +1,14 @@
+/*
+ * Applications get the standard CRUD operations plus paged listing with common list options.
+ */
+using Dalnonix.Cms.Contracts.V1.Content;
+using Dalnonix.Cms.Service.V1.Models;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Dalnonix.Cms.Service.V1.Content.Applications;
+
+internal interface IApplicationFacade : IStandardCrudFacade<Application>
+{
+    Task<IPagedEnumerable<Application>> ListAsync(ListOptions options, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,48 @@
+/*
+ * Converts between the EPiServer Project and the public Changeset model, with one method for
+ * reads, one for building a new project and one for updating an existing project.
+ */
+using Dalnonix.Cms.Contracts.V1.Content;
+using Dalnonix.Cms.Extensions;
+using EPiServer.DataAbstraction;
+using V1Models = Dalnonix.Cms.Contracts.V1.Content;
+
+namespace Dalnonix.Cms.Service.V1.Content.Changesets;
+
+internal static class ChangesetMapper
+{
+    public static V1Models.Changeset MapToPublic(Project project)
+    {
+        // The public key comes from the project's Alias, and null text fields become empty
+        // strings.
+        return new V1Models.Changeset
+        {
+            Key = project.Alias,
+            DisplayName = project.Name ?? string.Empty,
+            Source = project.Source ?? string.Empty,
+            Created = project.Created.ToTimeStamp(),
+            CreatedBy = project.CreatedBy ?? string.Empty,
+            LastModified = project.Saved.ToTimeStamp(),
+            LastModifiedBy = project.SavedBy ?? string.Empty
+        };
+    }
+
+    public static Project MapToInternal(V1Models.Changeset changeset)
+    {
+        return new Project(changeset.Key)
+        {
+            Name = changeset.DisplayName,
+            Source = changeset.Source
+        };
+    }
+
+    /// <summary>
+    /// Only the display name is copied onto an existing project, so an update leaves its key and
+    /// source unchanged.
+    /// </summary>
+    public static void MapToInternal(V1Models.Changeset changeset, Project existing)
+    {
+        existing.Name = changeset.DisplayName;
+    }
+
+}

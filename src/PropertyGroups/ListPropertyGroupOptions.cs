@@ -1,0 +1,10 @@
+/*
+ * Adds no members to ListOptions and gives property group listing a type of its own.
+ */
+using Dalnonix.Cms.Service.V1.Models;
+
+namespace Dalnonix.Cms.Service.V1.Content.PropertyGroups;
+
+internal class ListPropertyGroupOptions : ListOptions
+{
+}
