@@ -11,6 +11,7 @@ public static partial class StandInServiceCollectionExtensions
     public static IServiceCollection AddCmsStandIn(this IServiceCollection services)
     {
         AddContentStores(services);
+        AddContentTypeStores(services);
         AddOtherStores(services);
         return services;
     }
