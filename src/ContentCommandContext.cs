@@ -1,12 +1,6 @@
 using EPiServer.Core;
 using EPiServer.DataAccess;
 using Dalnonix.Cms.Contracts.V1.Content;
-using Dalnonix.Cms.Service.V1.Content.Retrieval;
-using Dalnonix.Cms.Service.V1.Content.Retrieval.ExpandValue;
-using Dalnonix.Cms.Service.V1.Core;
-using Dalnonix.Cms.Service.V1.Core.Abstractions;
-using Dalnonix.Cms.Service.V1.Core.Retrieval;
-using Dalnonix.Cms.Service.V1.Core.Validation.Raw;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text.Json;
@@ -15,8 +9,6 @@ namespace Dalnonix.Cms.Service.V1.Content
 {
     internal abstract class ContentCommandContext : CommandContext<ContentNode>
     {
-        public required string Key { get; init; }
-
         public virtual bool ValidateRestrictedResource()
         {
             if (SystemContent.Hidden.Contains(Key))

@@ -10,7 +10,7 @@ namespace Dalnonix.Cms.Service.V1.Content;
 /// Context for content copy command.
 /// </summary>
 internal sealed class ContentCopyCommandContext
-    : CommandContext<ContentNode>
+    : ContentCommandContext
 {
     /// <summary>
     /// Options controlling the copy of content resource.

@@ -1,7 +1,6 @@
 /*
  * Builds the created response for a content create command that may carry uploaded media.
  */
-using EPiServer.Blobs;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using Microsoft.AspNetCore.Mvc;

@@ -10,7 +10,7 @@ namespace Dalnonix.Cms.Service.V1.Content;
 /// <summary>
 /// Context for delete content command.
 /// </summary>
-internal sealed class ContentDeleteCommandContext : CommandContext<ContentNode>
+internal sealed class ContentDeleteCommandContext : ContentCommandContext
 {
     /// <summary>
     /// True if permanently delete otherwise; false.

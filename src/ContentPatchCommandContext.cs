@@ -15,7 +15,7 @@ namespace Dalnonix.Cms.Service.V1.Content;
 /// <summary>
 /// Context for patching content.
 /// </summary>
-internal sealed class ContentPatchCommandContext : CommandContext<ContentNode>
+internal sealed class ContentPatchCommandContext : ContentCommandContext
 {
     /// <summary>
     /// The patch object model.

@@ -13,7 +13,7 @@ namespace Dalnonix.Cms.Service.V1.Content;
 /// <summary>
 /// Context for undeleting content item command.
 /// </summary>
-internal sealed class ContentUndeleteCommandContext : CommandContext<ContentNode>
+internal sealed class ContentUndeleteCommandContext : ContentCommandContext
 {
     /// <summary>
     /// Adds a context error when the container content item has been deleted.
@@ -43,7 +43,7 @@ internal sealed class ContentUndeleteCommandContext : CommandContext<ContentNode
             // that points at the GetNode action for the same key.
             return new SuccessCommandResult(Result)
             {
-                ContentLocationActionName = nameof(IContentController.GetNode),
+                ContentLocationActionName = nameof(ContentController.GetNode),
                 ContentLocationRouteValues = new RouteValueDictionary(new { Key = Result.Key }),
                 PreferenceApplied = Prefer,
             };

@@ -52,7 +52,7 @@ internal sealed class ContentVersionPatchCommandContext : ContentVersionCommandC
 
         void AddNotModifiableError(string field)
         {
-            AddError($"The property '{field}' cannot be modified once created.", field, "InvalidOperation");
+            AddError($"The property '{field}' cannot be modified once created.", field, errorType: "InvalidOperation");
             // Keeps any code set earlier, so the first code recorded wins.
             ProblemCode ??= "InvalidOperation";
         }

@@ -40,6 +40,9 @@ using ContentVersion = Dalnonix.Cms.Contracts.V1.Content.ContentVersion;
 using MediaData = Dalnonix.Cms.Contracts.V1.Content.MediaData;
 using VersionStatus = EPiServer.Core.VersionStatus;
 using PublicVersionStatus = Dalnonix.Cms.Contracts.V1.Content.VersionStatus;
+using ContentReference = EPiServer.Core.ContentReference;
+using ContentType = EPiServer.DataAbstraction.ContentType;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content;
 
@@ -189,7 +192,7 @@ internal partial class DefaultContentFacade : IContentFacade
     /// </summary>
     public async Task<ContentNode?> GetNodeAsync(string key, AcceptResource accept = AcceptResource.Full, CancellationToken cancellationToken = default)
     {
-        var contentNode = await _contentNodeLoader.GetNodeAsync(key, includeDeleted: accept.HasFlag(AcceptResource.Removed), cancellationToken: cancellationToken);
+        var contentNode = await _contentNodeLoader.GetNodeAsync(key, allowDeleted: accept.HasFlag(AcceptResource.Removed), cancellationToken: cancellationToken);
         if (contentNode != null)
         {
             return _nodeMapper.MapToPublic(contentNode);
@@ -215,7 +218,7 @@ internal partial class DefaultContentFacade : IContentFacade
                 context.Empty();
                 return;
             }
-            var item = _contentLoader.GetContentVersion(context.Key, "", context.Locale ?? "", includeDeleted: false, onlyPublished: false);
+            var item = _contentLoader.GetContentVersion(context.Key, "", context.Locale ?? "");
             if (item == null)
             {
                 context.NotFound();
@@ -249,7 +252,7 @@ internal partial class DefaultContentFacade : IContentFacade
         // The total count comes from the repository before the locale filtering below, so a page
         // can hold fewer items than the count suggests.
         context.Result = PagedEnumerable.Create(
-            _contentLoader.GetItems(content.Select(x => x.ContentLink), includePending: false, false)
+            _contentLoader.GetItems(content.Select(x => x.ContentLink), false, false)
                 .Where(x => shouldIncludeNonLocalizable || x.Locale().Length > 0)
                 .Select(x => _versionMapper.MapToPublic(x)),
             options.PageIndex,
@@ -825,7 +828,7 @@ internal partial class DefaultContentFacade : IContentFacade
             return;
         }
 
-        var internalContent = await _contentNodeLoader.GetNodeAsync(context.Key, context.Permanent, includeVersions: false, cancellationToken: cancellationToken);
+        var internalContent = await _contentNodeLoader.GetNodeAsync(context.Key, context.Permanent, cancellationToken: cancellationToken);
         if (internalContent is null)
         {
             context.NotFound();
@@ -933,7 +936,7 @@ internal partial class DefaultContentFacade : IContentFacade
 
         // Only a published version in the locale is looked up, so a locale with drafts only is
         // reported as not found.
-        var internalContent = _contentLoader.GetContentVersion(context.Key, language: context.Locale, onlyPublished: true);
+        var internalContent = _contentLoader.GetContentVersion(context.Key, locale: context.Locale, onlyPublished: true);
         if (internalContent == null)
         {
             context.NotFound();
@@ -1060,8 +1063,8 @@ internal partial class DefaultContentFacade : IContentFacade
                 Url = p.Url,
             });
 
-        // The full filtered list and its count are given together with the requested page.
-        context.Result = PagedEnumerable.Create(results, context.Options.PageIndex, context.Options.PageSize, applicationPreviews.Count);
+        // The requested page is cut from the full filtered list, whose count is the total.
+        context.Result = results.SlicePage(context.Options);
     }
 
     /// <summary>
@@ -1075,7 +1078,7 @@ internal partial class DefaultContentFacade : IContentFacade
             return;
         }
 
-        var content = await _contentNodeLoader.GetNodeAsync(context.Key, includeDeleted: true, cancellationToken: cancellationToken);
+        var content = await _contentNodeLoader.GetNodeAsync(context.Key, allowDeleted: true, cancellationToken: cancellationToken);
         if (content is null)
         {
             context.NotFound();
@@ -1174,7 +1177,7 @@ internal partial class DefaultContentFacade : IContentFacade
         // none yet works.
         if (options.Owner != null)
         {
-            targetParentRef = _contentReferenceMapper.MapToInternalOwner(options.Owner, createIfMissing: true);
+            targetParentRef = _contentReferenceMapper.MapToInternalOwner(options.Owner, createAssetFolderIfMissing: true);
             if (ContentReference.IsNullOrEmpty(targetParentRef))
             {
                 context.AddModelError($"Content item with key '{options.Owner}' doesn't support assets.", "owner");
@@ -1444,7 +1447,7 @@ internal partial class DefaultContentFacade : IContentFacade
 
         // Filtering only applies when at least one content type is given; otherwise all children
         // are listed.
-        if (context.ContentTypes.Any(x => x is not null))
+        if (context.ContentTypes.Any(x => !string.IsNullOrWhiteSpace(x)))
         {
             var idLookup = new HashSet<int>();
             var typeLookup = new HashSet<Type>();
@@ -1898,7 +1901,7 @@ internal partial class DefaultContentFacade : IContentFacade
         }
 
         // Hidden content types are treated as unknown.
-        var contentType = _epiContentTypeLoader.GetContentType(input.ContentType, throwOnMissingType: true);
+        var contentType = _epiContentTypeLoader.GetContentType(input.ContentType);
         if (contentType is null || SystemContentTypes.Hidden.Contains(contentType.GUID))
         {
             var contentTypeErrorMessage = $"Unable to find a content type '{input.ContentType}'. Please ensure that the provided content type key matches an existing content type.";
@@ -1987,7 +1990,7 @@ internal partial class DefaultContentFacade : IContentFacade
             var reserveOnly = dryRun || context.HasProblems;
             // A real create with no earlier problems may create the owner's asset folder;
             // otherwise the lookup doesn't create it.
-            parentLink = _contentReferenceMapper.MapToInternalOwner(input.Owner, createIfMissing: !reserveOnly);
+            parentLink = _contentReferenceMapper.MapToInternalOwner(input.Owner, createAssetFolderIfMissing: !reserveOnly);
             if (ContentReference.IsNullOrEmpty(parentLink))
             {
                 // In a real create that already has problems, an existing owner without a folder
@@ -2050,7 +2053,7 @@ internal partial class DefaultContentFacade : IContentFacade
             : AccessLevel.Edit;
         // The needed access level is passed to the loader, so a caller without it gets not found
         // rather than a 403.
-        var internalContent = _contentLoader.GetContentVersion(context.Key, context.Version, "", false, true, accessLevel: requiredAccess);
+        var internalContent = _contentLoader.GetContentVersion(context.Key, context.Version, "", false, true, throwWhenRestricted: false, requiredAccess: requiredAccess);
         if (internalContent is null)
         {
             context.NotFound();
@@ -2288,7 +2291,7 @@ internal partial class DefaultContentFacade : IContentFacade
         var username = _principalAccessor.CurrentName();
         try
         {
-            if (context.Decision == ApprovalDecision.Approve)
+            if (context.Decision == ApprovalDecisionType.Approve)
             {
                 await _approvalEngine.ApproveAsync(approval.ID, username, approval.ActiveStepIndex, scope, context.Comment);
             }

@@ -21,6 +21,8 @@ using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Extensions;
 using Dalnonix.Cms.Service.V1.Content.Problems;
 using ContentReference = EPiServer.Core.ContentReference;
+using ContentType = EPiServer.DataAbstraction.ContentType;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content;
 
@@ -90,7 +92,8 @@ internal class EPiContentLoader
 						bool allowHiddenContentType = false,
 						bool allowExternalContent = false,
 						bool throwWhenRestricted = true,
-						AccessLevel requiredAccess = AccessLevel.Read)
+						AccessLevel requiredAccess = AccessLevel.Read,
+						bool onlyPublished = false)
 	{
 		// The cheap checks come first: an empty key, a hidden system key, a failed GUID parse or a
 		// failed locale parse all return null before any repository lookup.
@@ -161,7 +164,7 @@ internal class EPiContentLoader
 			{
 				if (throwWhenRestricted)
 				{
-					throw new AccessDeniedException($"Unable to access content item with key '{key}'.");
+					throw new Problems.AccessDeniedException($"Unable to access content item with key '{key}'.");
 				}
 				return null;
 			}
@@ -175,6 +178,8 @@ internal class EPiContentLoader
 					return null;
 				}
 			}
+
+			if (onlyPublished && content.Status() != EPiServer.Core.VersionStatus.Published) return null;
 
 			if (!allowHiddenContentType)
 			{

@@ -13,6 +13,9 @@ using EPiServer.Security;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.Problems;
 using ContentReference = EPiServer.Core.ContentReference;
+using ContentNode = EPiServer.DataAbstraction.ContentNode;
+using ContentType = EPiServer.DataAbstraction.ContentType;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content;
 
@@ -141,7 +144,7 @@ internal class EPiContentNodeLoader
 
         if (!hasAccess && throwWhenRestricted)
         {
-            throw new AccessDeniedException($"Unable to access content item with key '{ContentKey.FormatAsKey(node.ContentGuid)}'.");
+            throw new Problems.AccessDeniedException($"Unable to access content item with key '{ContentKey.FormatAsKey(node.ContentGuid)}'.");
         }
 
         return hasAccess;

@@ -16,6 +16,8 @@ using EPiServer.Security;
 using Dalnonix.Cms.Contracts.V1.Content;
 using ContentReference = EPiServer.Core.ContentReference;
 using McpStatus = Dalnonix.Cms.Contracts.V1.Content.VersionStatus;
+using ApprovalDefinition = EPiServer.Approvals.ApprovalDefinition;
+using AccessLevel = EPiServer.Security.AccessLevel;
 using System.Security.Principal;
 
 namespace Dalnonix.Cms.Service.V1.Content;

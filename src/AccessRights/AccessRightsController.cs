@@ -11,9 +11,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding.Validation;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Headers;
-using Dalnonix.Cms.Service.V1.Identity;
 using Dalnonix.Cms.Service.V1.ModelBinding;
-using Dalnonix.Cms.Service.V1.Net;
 
 namespace Dalnonix.Cms.Service.V1.Content.AccessRights;
 

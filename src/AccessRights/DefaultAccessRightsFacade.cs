@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using InternalModel = EPiServer.Security;
+using AccessControlEntry = Dalnonix.Cms.Contracts.V1.Content.AccessControlEntry;
 
 namespace Dalnonix.Cms.Service.V1.Content.AccessRights;
 

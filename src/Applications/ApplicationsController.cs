@@ -8,10 +8,8 @@ using Dalnonix.Cms.Contracts.V1;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Documentation;
 using Dalnonix.Cms.Service.V1.Headers;
-using Dalnonix.Cms.Service.V1.Identity;
 using Dalnonix.Cms.Service.V1.Models;
 using Dalnonix.Cms.Service.V1.ModelBinding;
-using Dalnonix.Cms.Service.V1.Net;
 using Dalnonix.Cms.Service.V1.Problems;
 
 namespace Dalnonix.Cms.Service.V1.Content.Applications;
@@ -19,6 +17,11 @@ namespace Dalnonix.Cms.Service.V1.Content.Applications;
 internal class ApplicationsController : StandardCrudController<Application>
 {
     private readonly IApplicationFacade _applicationFacade;
+
+    public ApplicationsController(IApplicationFacade facade) : base(facade)
+    {
+        _applicationFacade = facade;
+    }
 
     [HttpGet]
     [Produces<Page<Application>>]

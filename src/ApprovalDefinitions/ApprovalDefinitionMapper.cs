@@ -19,6 +19,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using ContentReference = EPiServer.Core.ContentReference;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content.ApprovalDefinitions
 {

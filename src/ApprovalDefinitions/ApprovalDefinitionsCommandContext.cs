@@ -21,7 +21,7 @@ internal class ApprovalDefinitionsCreateCommandContext : CreateCommandContext<Ap
     {
         // Reject attempts to set the read-only 'isInherited' field. It is always computed by the server.
         if (model.IsInherited)
-            AddModelError("The 'isInherited' field is read-only and cannot be assigned.", nameof(ApprovalDefinition.IsInherited));
+            AddModelError("The 'isInherited' field is read-only and cannot be assigned.", nameof(ApprovalDefinition.IsInherited).ToJsonPropertyNameFirstCharLowerCase());
         return base.ValidateModel(model);
     }
 
@@ -68,7 +68,7 @@ internal class ApprovalDefinitionsPatchCommandContext : PatchCommandContext<Appr
         // A steps list that is null or empty fails at once, and base validation does not run.
         if (model.Steps is null || model.Steps.Count == 0)
         {
-            AddModelError("The 'steps' field must have at least one entry.", nameof(ApprovalDefinition.Steps));
+            AddModelError("The 'steps' field must have at least one entry.", nameof(ApprovalDefinition.Steps).ToJsonPropertyNameFirstCharLowerCase());
             return false;
         }
 

@@ -14,10 +14,7 @@ using EPiServer.DataAbstraction;
 using EPiServer.Validation;
 using EPiServer.VisualBuilder.Validation;
 using Dalnonix.Cms.Contracts.V1.Content;
-using Dalnonix.Cms.Service.V1.Content.ApplicationModules;
 using Dalnonix.Cms.Service.V1.Content.ModelMapping;
-using Dalnonix.Cms.Service.V1.Content.Models;
-using Dalnonix.Cms.Service.V1.Content.Models.Internal;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -187,7 +184,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
             // All three mappings may record problems. They are checked together below so every
             // error is reported at once.
             var typeId = _contentTypeMapper.MapToInternal(context.Public.ContentType);
-            var parentId = _contentReferenceMapper.MapToInternal("02b151407e694ac7a7ef838cf1908458", canBeSystemContainer: true);
+            var parentId = _contentReferenceMapper.MapToInternal("02b151407e694ac7a7ef838cf1908458", allowHiddenContent: true, validateAccessRights: false);
             var locale = _itemMapper.MapLocaleToInternal(context, context.Locale!);
 
             if (context.HasProblems)

@@ -12,18 +12,19 @@ using Dalnonix.Cms.Contracts.V1;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.Changesets;
 using Dalnonix.Cms.Service.V1.Content.ModelMapping;
-using Dalnonix.Cms.Service.V1.Converters;
 using Dalnonix.Cms.Service.V1.Models;
-using Dalnonix.Cms.Service.V1.Models.Filters;
-using Dalnonix.Cms.Service.V1.Operations;
 using Dalnonix.Cms.Service.V1.Content.ContentTypes;
-using Dalnonix.Cms.Contracts.V1.Shared;
 
 namespace Dalnonix.Cms.Service.V1.Content.Blueprints;
 
 internal class BlueprintsController : StandardCrudController<Blueprint>
 {
     private IBlueprintFacade _blueprintFacade;
+
+    public BlueprintsController(IBlueprintFacade facade) : base(facade)
+    {
+        _blueprintFacade = facade;
+    }
 
     /// <summary>
     /// Gets the representations of blueprints.

@@ -18,6 +18,7 @@ using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.ContentTypes;
 using Dalnonix.Cms.Service.V1.Models;
 using ContentType = Dalnonix.Cms.Contracts.V1.Content.ContentType;
+using CompositionBehavior = Dalnonix.Cms.Contracts.V1.Content.CompositionBehavior;
 
 namespace Dalnonix.Cms.Service.V1.Content.Blueprints
 {
@@ -48,8 +49,8 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
         /// Resolved on first use and cached in the field below; only MapAccessDeniedMessage reads
         /// it, so the lookup happens only after a save was denied.
         /// </summary>
-        private ContentReference BlueprintRoot => _blueprintRoot ??= _contentRootService.Get("Blueprints");
-        private ContentReference? _blueprintRoot;
+        private EPiServer.Core.ContentReference BlueprintRoot => _blueprintRoot ??= _contentRootService.Get("Blueprints");
+        private EPiServer.Core.ContentReference? _blueprintRoot;
 
         /// <inheritdoc/>
         public async Task<Contracts.V1.Content.Blueprint?> GetAsync(string key, CancellationToken cancellationToken = default)

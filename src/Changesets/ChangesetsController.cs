@@ -20,7 +20,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Changesets;
 /// Provides endpoints to manage content changesets and the content versions they contain.
 /// </summary>
 [ExperimentalApi("preview3_changesets_enabled")]
-internal class ChangesetsController(IChangesetFacade changesetFacade, IChangesetItemFacade changesetItemFacade) : StandardCrudController<Changeset>
+internal class ChangesetsController(IChangesetFacade changesetFacade, IChangesetItemFacade changesetItemFacade) : StandardCrudController<Changeset>(changesetFacade)
 {
     private IChangesetFacade _changesetFacade = changesetFacade;
     private IChangesetItemFacade _changesetItemFacade = changesetItemFacade;

@@ -21,6 +21,7 @@ using Microsoft.AspNetCore.Mvc;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.ModelMapping;
 using Dalnonix.Cms.Service.V1.Models;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content.Changesets;
 

@@ -21,8 +21,8 @@ internal class ContentSourceMapper
     private readonly ContentBaseTypeMapper _contentBaseTypeMapper;
 
     /// <summary>
-    /// These are the dictionary names for the key and display name mappings. MapToPublic reads both
-    /// with the indexer, so a model without either entry throws KeyNotFoundException there.
+    /// These are the dictionary names for the key and display name mappings. MapToPublic reads a
+    /// missing entry as null.
     /// </summary>
     public const string IdProperty = "Id";
     public const string NameProperty = "Name";
@@ -37,7 +37,7 @@ internal class ContentSourceMapper
     {
         var publicContentSource = context.Public;
         var baseType = _contentBaseTypeMapper.MapToInternal(publicContentSource.BaseType);
-        if (baseType is ContentTypeBase.Undefined)
+        if (baseType == ContentTypeBase.Undefined)
         {
             context.AddModelError("Content base type is not defined.", "baseType");
         }
@@ -87,8 +87,8 @@ internal class ContentSourceMapper
         // sourceType.
         var contentType = _contentTypeRepository.Load(epiContentSource.ContentTypeGuid!.Value)
                           ?? throw new InvalidModelException($"There is no content type in cms with id '{epiContentSource.ContentTypeGuid}'.", "sourceType");
-        var key = epiContentSource.PropertyMappings[IdProperty];
-        var displayName = epiContentSource.PropertyMappings[NameProperty];
+        epiContentSource.PropertyMappings.TryGetValue(IdProperty, out var key);
+        epiContentSource.PropertyMappings.TryGetValue(NameProperty, out var displayName);
         // A missing display name falls back to the key, missing dates become their default value,
         // and missing users become empty strings.
         return new ContentSource

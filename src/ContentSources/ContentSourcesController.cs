@@ -21,7 +21,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentSources;
 [ApiController]
 [Route("[controller]")]
 [Authorize(Policy = "cms-admin-policy")]
-internal class ContentSourcesController(IContentSourceFacade facade) : StandardCrudController<ContentSource>
+internal class ContentSourcesController(IContentSourceFacade facade) : StandardCrudController<ContentSource>(facade)
 {
     private IContentSourceFacade _facade = facade;
 

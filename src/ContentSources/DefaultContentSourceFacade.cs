@@ -86,7 +86,7 @@ internal class DefaultContentSourceFacade(ContentSourceMapper mapper, IContentSo
         {
             context.AddModelError(
                 ex.Message,
-                "contentTypeBase");
+                "baseType");
         }
     }
 
@@ -193,7 +193,7 @@ internal class DefaultContentSourceFacade(ContentSourceMapper mapper, IContentSo
         {
             context.AddModelError(
                 ex.Message,
-                "contentBaseType");
+                "baseType");
 
             return;
         }

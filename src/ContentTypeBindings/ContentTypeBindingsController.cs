@@ -12,6 +12,10 @@ internal class ContentTypeBindingsController : StandardCrudController<ContentTyp
 {
     private readonly IContentTypeBindingFacade _contentTypeBindingFacade;
 
+    public ContentTypeBindingsController(IContentTypeBindingFacade facade) : base(facade)
+    {
+        _contentTypeBindingFacade = facade;
+    }
 
     [HttpGet]
     [Produces<Contracts.V1.Page<ContentTypeBinding>>]

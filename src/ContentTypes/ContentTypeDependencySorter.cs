@@ -9,7 +9,6 @@
  */
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Problems;
-using Dalnonix.Cms.Service.V1.Validation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,6 +85,9 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
 
             foreach (var property in contentType.Properties.Values)
             {
+                // A null property is left for the facade's own null check to report.
+                if (property is null) continue;
+
                 if (!string.IsNullOrEmpty(property.ContentType))
                 {
                     yield return property.ContentType;

@@ -20,6 +20,7 @@ using Dalnonix.Cms.Service.V1.Models;
 using Dalnonix.Cms.Service.V1.Problems;
 using System.Collections;
 using System.ComponentModel.DataAnnotations;
+using ContentType = Dalnonix.Cms.Contracts.V1.Content.ContentType;
 
 namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
 {

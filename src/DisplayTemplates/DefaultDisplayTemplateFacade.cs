@@ -10,6 +10,7 @@ using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.Manifests;
 using Dalnonix.Cms.Service.V1.Content.ModelMapping;
 using Dalnonix.Cms.Service.V1.Models;
+using DisplayTemplate = Dalnonix.Cms.Contracts.V1.Content.DisplayTemplate;
 
 namespace Dalnonix.Cms.Service.V1.Content.DisplayTemplates;
 

@@ -13,6 +13,11 @@ internal class DisplayTemplatesController : StandardCrudController<DisplayTempla
 {
     IDisplayTemplateFacade rw;
 
+    public DisplayTemplatesController(IDisplayTemplateFacade facade) : base(facade)
+    {
+        rw = facade;
+    }
+
     [HttpGet, Produces<Page<DisplayTemplate>>]
     public async Task<IActionResult> List(
         [FromQuery] ListOptions options,

@@ -9,6 +9,8 @@ using EPiServer.Security;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Extensions;
 using Dalnonix.Cms.Service.V1.Content.ModelMapping;
+using AccessControlEntry = EPiServer.Security.AccessControlEntry;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content.Locales;
 

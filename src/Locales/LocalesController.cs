@@ -6,13 +6,17 @@ using Microsoft.AspNetCore.Mvc;
 using Dalnonix.Cms.Contracts.V1;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Models;
-using Dalnonix.Cms.Service.V1.ResponseBuilding;
 
 namespace Dalnonix.Cms.Service.V1.Content.Locales;
 
 internal class LocalesController : StandardCrudController<Locale>
 {
     private ILocalesFacade _facade;
+
+    public LocalesController(ILocalesFacade facade) : base(facade)
+    {
+        _facade = facade;
+    }
 
     [HttpGet]
     [Produces<Page<Locale>>]

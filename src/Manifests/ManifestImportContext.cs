@@ -4,7 +4,6 @@
  */
 using Microsoft.AspNetCore.Mvc;
 using Dalnonix.Cms.Contracts.V1.Content;
-using Dalnonix.Cms.Service.V1.Core.OperationResults;
 
 namespace Dalnonix.Cms.Service.V1.Content.Manifests;
 

@@ -316,6 +316,8 @@ internal class CompositionMapper
                 var sectionData = publicComposition.Component is not null
                     ? await MapComponentToInternalAsync(context, publicComposition.Component, currentPath, locale)
                     : null;
+                if (publicComposition.Component is not null && sectionData is null)
+                    return null;
                 try
                 {
                     return new SectionNode

@@ -16,6 +16,8 @@ using EPiServer.Web;
 using Dalnonix.Cms.Contracts.V1.Content;
 using System;
 using System.Globalization;
+using ContentReference = Dalnonix.Cms.Contracts.V1.Content.ContentReference;
+using AccessLevel = EPiServer.Security.AccessLevel;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 
@@ -204,9 +206,9 @@ internal class ContentReferenceMapper
             {
                 var originalParent = _parentRestoreRepository.GetParentLink(contentReference);
                 // If that original parent loads as a content asset with a non-empty owner ID, its
-                // owner's GUID is returned directly. The load allows private content and language
-                // fallback.
-                if (_epiLoader.GetContent(originalParent, loadFromCache: true, applyLanguageFallback: true, getPrivateContent: true, AccessLevel.Read) is IContentAsset contentAsset && contentAsset.ContentOwnerID != Guid.Empty)
+                // owner's GUID is returned directly. The load allows hidden content types, as asset
+                // folders are.
+                if (_epiLoader.GetContent(originalParent, allowHiddenContent: true, requiredAccess: AccessLevel.Read) is IContentAsset contentAsset && contentAsset.ContentOwnerID != Guid.Empty)
                 {
                     return contentAsset.ContentOwnerID.FormatAsKey();
                 } else

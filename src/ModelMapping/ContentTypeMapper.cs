@@ -23,6 +23,8 @@ using System.Text.Json;
 using CompositionBehavior = Dalnonix.Cms.Contracts.V1.Content.CompositionBehavior;
 using ContentType = EPiServer.DataAbstraction.ContentType;
 using ContentTypeModel = Dalnonix.Cms.Contracts.V1.Content;
+using AccessLevel = EPiServer.Security.AccessLevel;
+using AccessControlEntry = EPiServer.Security.AccessControlEntry;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 
@@ -225,7 +227,7 @@ internal sealed class ContentTypeMapper
         context.Internal.DisplayName = context.Public.DisplayName.EmptyToNull();
         context.Internal.Description = context.Public.Description.EmptyToNull();
         context.Internal.SortOrder = context.Public.SortOrder;
-        context.Internal.SupportedMediaExtensions = context.Public.MediaFileExtensions;
+        context.Internal.SupportedMediaExtensions = context.Public.MediaFileExtensions.ToArray();
         context.Internal.CompositionBehaviors = MapCompositionLocationToInternal(context);
         context.Internal.Contracts = MapToInternalContracts(context);
         context.Internal.IsContract = context.Public.IsContract;

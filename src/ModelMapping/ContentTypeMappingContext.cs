@@ -7,7 +7,6 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 
 using EPiServer.DataAbstraction;
 using EPiServer.Security;
-using Dalnonix.Cms.Service.V1.Core;
 using System.Collections.Generic;
 using PC = Dalnonix.Cms.Contracts.V1.Content;
 

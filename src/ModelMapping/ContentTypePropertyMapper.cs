@@ -602,9 +602,9 @@ internal class ContentTypePropertyMapper
 
         var componentContentType = LoadFromBatchOrRepository(contentType, context);
 
-        // The property pattern also fails on null, so a missing content type and a non-block type
-        // give the same error.
-        if (componentContentType is not { Base: ContentTypeBase.Block })
+        // The comparison also fails on null, so a missing content type and a non-block type give
+        // the same error.
+        if (componentContentType?.Base != ContentTypeBase.Block)
         {
             context.AddError(
                 $"The content type '{contentType}' cannot be used as a component property content type.",
@@ -672,7 +672,7 @@ internal class ContentTypePropertyMapper
         contentTypeProperty.IsRequired = internalProperty.Required;
 
         // remap the technical tab name back to group key
-        contentTypeProperty.Group = _propertyGroupMapper.MapToPublicKey(internalProperty.Tab.Name ?? string.Empty);
+        contentTypeProperty.Group = _propertyGroupMapper.MapToPublicKey(internalProperty.Tab?.Name ?? string.Empty);
 
         // FieldOrder and SortOrder carry the same number in both directions.
         contentTypeProperty.SortOrder = internalProperty.FieldOrder;

@@ -6,11 +6,9 @@
 using EPiServer.DataAbstraction;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.ContentTypeBindings;
-using Dalnonix.Cms.Service.V1.Core;
-using Dalnonix.Cms.Service.V1.Extensions;
-using Dalnonix.Cms.Service.V1.Problems.TabDefinitions;
 using System;
 using System.Collections.Generic;
+using ContentType = Dalnonix.Cms.Contracts.V1.Content.ContentType;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 

@@ -15,12 +15,9 @@ using EPiServer.Framework.Blobs;
 using EPiServer.SpecializedProperties;
 using EPiServer.Web.Routing;
 using Dalnonix.Cms.Contracts.V1.Content;
-using Dalnonix.Cms.Contracts.V1.Content.ContentTypeProperties;
 using Dalnonix.Cms.Extensions;
 using Dalnonix.Cms.Service.V1.Content.ContentTypeBindings;
-using Dalnonix.Cms.Service.V1.Core;
 using Dalnonix.Cms.Service.V1.Problems;
-using Dalnonix.Cms.Service.V1.Problems.TabDefinitions;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -394,8 +391,8 @@ internal sealed class ContentVersionMapper
     private void MapPropertyToInternal(ContentVersionMappingContext context, KeyValuePair<string, Contracts.V1.Content.PropertyData> property, PropertyData internalProperty, IContent internalContent)
     {
         // Non-master languages cannot write shared values, so this guard repeats that rule for
-        // every caller.
-        if (!internalContent.IsMasterLanguage() && !internalProperty.IsLanguageSpecific)
+        // every caller; a block passes, so that its language-specific children can be written.
+        if (!internalContent.IsMasterLanguage() && !internalProperty.IsLanguageSpecific && internalProperty is not IPropertyBlock)
         {
             return;
         }
@@ -450,7 +447,7 @@ internal sealed class ContentVersionMapper
             "scheduled" => VersionStatus.DelayedPublish,
             "rejected" => VersionStatus.Rejected,
             "inreview" => VersionStatus.AwaitingApproval,
-            "previous" => VersionStatus.PreviouslyPublished,
+            "previouslypublished" => VersionStatus.PreviouslyPublished,
             _ => (VersionStatus)(-1)
         };
     }

@@ -9,6 +9,9 @@
 using EPiServer.DataAbstraction;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Extensions;
+using DisplayTemplate = Dalnonix.Cms.Contracts.V1.Content.DisplayTemplate;
+using DisplaySetting = Dalnonix.Cms.Contracts.V1.Content.DisplaySetting;
+using DisplaySettingChoice = Dalnonix.Cms.Contracts.V1.Content.DisplaySettingChoice;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 

@@ -13,7 +13,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 /// <summary>
 /// Context for mapping property validation settings during content type property mapping operations.
 /// </summary>
-internal class PropertyValidationSettingsMappingContext : MappingContext<ContentTypeProperty, List<IPropertyValidationSettings>>
+internal class PropertyValidationSettingsMappingContext(OperationContext outerContext, string member) : MappingContext<ContentTypeProperty, List<IPropertyValidationSettings>>(outerContext, member)
 {
     /// <summary>
     /// Gets the unique key identifying the content type property associated with this context.
@@ -25,5 +25,5 @@ internal class PropertyValidationSettingsMappingContext : MappingContext<Content
     /// </summary>
     public required ContentType ContentType { get; init; }
 
-    public HashSet<string> ProcessedSettings { get; }
+    public HashSet<string> ProcessedSettings { get; } = new(StringComparer.OrdinalIgnoreCase);
 }

@@ -8,7 +8,6 @@
  */
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.ModelMapping;
-using Dalnonix.Cms.Service.V1.Content.Validation;
 using Dalnonix.Cms.Service.V1.Models;
 using System.Diagnostics.CodeAnalysis;
 
@@ -304,12 +303,12 @@ internal sealed class DefaultPropertyGroupFacade : IPropertyGroupFacade
 /// Sources is never null: the constructor turns null into an empty list, and the init setter throws
 /// on null.
 /// </summary>
-internal record ListPropertyGroupOptions
+internal partial record ListPropertyGroupOptions
 {
     /// <summary>
     /// Shared instance with no source filter.
     /// </summary>
-    public static readonly ListPropertyGroupOptions Default = new ListPropertyGroupOptions(Sources: null);
+    public static new readonly ListPropertyGroupOptions Default = new ListPropertyGroupOptions(Sources: null);
     private readonly IEnumerable<string> _sources;
 
     public ListPropertyGroupOptions(IEnumerable<string>? Sources = null)

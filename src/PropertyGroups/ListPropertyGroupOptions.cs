@@ -5,6 +5,6 @@ using Dalnonix.Cms.Service.V1.Models;
 
 namespace Dalnonix.Cms.Service.V1.Content.PropertyGroups;
 
-internal class ListPropertyGroupOptions : ListOptions
+internal partial record ListPropertyGroupOptions : ListOptions
 {
 }

@@ -13,6 +13,10 @@ internal class PropertyGroupsController : StandardCrudController<PropertyGroup>
 {
     private IPropertyGroupFacade _standardCrudFacade;
 
+    public PropertyGroupsController(IPropertyGroupFacade facade) : base(facade)
+    {
+        _standardCrudFacade = facade;
+    }
 
     [HttpGet]
     [Produces<Page<PropertyGroup>>]

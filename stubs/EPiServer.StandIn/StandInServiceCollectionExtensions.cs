@@ -13,6 +13,7 @@ public static partial class StandInServiceCollectionExtensions
         AddContentStores(services);
         AddContentTypeStores(services);
         AddOtherStores(services);
+        AddPropertyStores(services);
         return services;
     }
 }

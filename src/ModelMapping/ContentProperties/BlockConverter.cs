@@ -12,6 +12,7 @@ using EPiServer.SpecializedProperties;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.ContentTypeBindings;
 using Dalnonix.Cms.Service.V1.Problems;
+using ContentData = Dalnonix.Cms.Contracts.V1.Content.ContentData;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties
 {

@@ -15,6 +15,9 @@ using EPiServer.SpecializedProperties;
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Service.V1.Content.ContentTypeBindings;
 using Dalnonix.Cms.Service.V1.Problems;
+using ContentReference = EPiServer.Core.ContentReference;
+using ContentType = EPiServer.DataAbstraction.ContentType;
+using ContentData = Dalnonix.Cms.Contracts.V1.Content.ContentData;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties
 {
@@ -55,9 +58,9 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties
 
             // A reference takes precedence. When a reference is set, any contentType, properties
             // or displayName causes a validation error rather than being ignored.
-            if (!ContentReference.IsNullOrEmpty(contentComponent.Reference))
+            if (!Contracts.V1.Content.ContentReference.IsNullOrEmpty(contentComponent.Reference))
             {
-                if (contentComponent.Properties.Count > 0 || !string.IsNullOrEmpty(contentComponent.ContentType))
+                if (contentComponent.Properties?.Count > 0 || !string.IsNullOrEmpty(contentComponent.ContentType))
                 {
                     throw new InvalidModelException("A content component with inline content using 'contentType' and 'properties' cannot also have a 'reference' assigned.", context.Key);
                 }
@@ -73,7 +76,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties
                 contentAreaItem.ContentLink = _contentReferenceConverter.MapContentReferenceToInternal(validatedReference, referenceContext);
                 // When the reference maps to no content link but its key parses as a GUID, the
                 // item refers to content by GUID instead; otherwise ContentGuid stays Guid.Empty.
-                if (ContentReference.IsNullOrEmpty(contentAreaItem.ContentLink) && ContentKey.TryParseToGuid(validatedReference.Key, ref contentGuid))
+                if (ContentReference.IsNullOrEmpty(contentAreaItem.ContentLink) && ContentKey.TryParseToGuid(validatedReference.Key, out contentGuid))
                 {
                     contentAreaItem.ContentGuid = contentGuid;
                 }

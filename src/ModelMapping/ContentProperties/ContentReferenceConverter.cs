@@ -110,9 +110,9 @@ internal class ContentReferenceConverter : PropertyConverter<PropertyContentRefe
 
     internal ContentReference MapContentReferenceToInternal(Contracts.V1.Content.ContentReference contentReference, PropertyMappingContext context)
     {
-        // With throwOnError set to false, an unknown key comes back null or empty instead of
-        // throwing, so this method chooses the error text itself.
-        var internalContentReference = _contentReferenceMapper.MapToInternal(contentReference.Key, throwOnError: false, skipStoreCheck: false);
+        // An unknown key comes back empty instead of throwing, so this method chooses the error
+        // text itself.
+        var internalContentReference = _contentReferenceMapper.MapToInternal(contentReference.Key);
         if (ContentReference.IsNullOrEmpty(internalContentReference))
         {
             if (!context.SkipValidation.HasFlag(SkipValidation.SkipReferenceExistenceValidation))

@@ -5,7 +5,6 @@
  * value and normalises it to UTC, and ToPublic hands the stored value to ToTimeStamp.
  */
 using EPiServer.Core;
-using static Dalnonix.Cms.Contracts.V1.Extensions.ContentExtensions;
 using static Dalnonix.Cms.Extensions.DateTimeExtensions;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties;

@@ -35,7 +35,7 @@ internal class LinkItemConverter : PropertyConverter<PropertyLinkItem, LinkItem,
             catch (UriFormatException fex)
             {
                 // The error key ends in .Url, so the message points at the link's URL field.
-                throw new Problems.InvalidModelException(fex.Message, context.Key + ".Url");
+                throw new Service.V1.Problems.InvalidModelException(fex.Message, context.Key + ".Url");
             }
         }
 

@@ -18,6 +18,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using ContentType = EPiServer.DataAbstraction.ContentType;
+using PropertyDataType = Dalnonix.Cms.Contracts.V1.Content.PropertyDataType;
+using ContentData = EPiServer.Core.ContentData;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.PropertyDefinitions
 {

@@ -1,0 +1,20 @@
+/*
+ * Stand-in for the CMS framework: the general exception of the framework; callers tell cases apart
+ * by string keys in Data.
+ */
+namespace EPiServer.Core;
+
+public class EPiServerException : Exception
+{
+    public EPiServerException()
+    {
+    }
+
+    public EPiServerException(string message) : base(message)
+    {
+    }
+
+    public EPiServerException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
+}

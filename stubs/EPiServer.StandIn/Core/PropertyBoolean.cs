@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the CMS framework: a true/false property.
+ */
+namespace EPiServer.Core;
+
+public class PropertyBoolean : PropertyData
+{
+    public bool? Boolean
+    {
+        get => (bool?)Value;
+        set => Value = value;
+    }
+
+    public override PropertyDataType Type => PropertyDataType.Boolean;
+
+    public override Type PropertyValueType => typeof(bool);
+}

@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the CMS framework: a date and time property; the API stores UTC values.
+ */
+namespace EPiServer.Core;
+
+public class PropertyDate : PropertyData
+{
+    public DateTime? Date
+    {
+        get => (DateTime?)Value;
+        set => Value = value;
+    }
+
+    public override PropertyDataType Type => PropertyDataType.Date;
+
+    public override Type PropertyValueType => typeof(DateTime);
+}

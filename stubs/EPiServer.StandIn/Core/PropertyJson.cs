@@ -1,0 +1,12 @@
+/*
+ * Stand-in for the CMS framework: base of properties stored as JSON. A string value type is kept
+ * as text; other value types are converted through the property value converters.
+ */
+namespace EPiServer.Core;
+
+public abstract class PropertyJson : PropertyData
+{
+    public override PropertyDataType Type => PropertyDataType.Json;
+
+    public override Type PropertyValueType => typeof(string);
+}

@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the CMS framework: a long text property.
+ */
+namespace EPiServer.Core;
+
+public class PropertyLongString : PropertyData
+{
+    public string? LongString
+    {
+        get => (string?)Value;
+        set => Value = value;
+    }
+
+    public override PropertyDataType Type => PropertyDataType.LongString;
+
+    public override Type PropertyValueType => typeof(string);
+}

@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the CMS framework: an integer property.
+ */
+namespace EPiServer.Core;
+
+public class PropertyNumber : PropertyData
+{
+    public int? Number
+    {
+        get => (int?)Value;
+        set => Value = value;
+    }
+
+    public override PropertyDataType Type => PropertyDataType.Number;
+
+    public override Type PropertyValueType => typeof(int);
+}

@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the CMS framework: a short text property.
+ */
+namespace EPiServer.Core;
+
+public class PropertyString : PropertyData
+{
+    public string? String
+    {
+        get => (string?)Value;
+        set => Value = value;
+    }
+
+    public override PropertyDataType Type => PropertyDataType.String;
+
+    public override Type PropertyValueType => typeof(string);
+}

@@ -1,0 +1,20 @@
+/*
+ * Stand-in for the CMS framework: a property group declared by deployed model code.
+ */
+namespace EPiServer.DataAbstraction;
+
+public class GroupDefinition
+{
+    public GroupDefinition(string name, string? displayName = null, int order = 0)
+    {
+        Name = name;
+        DisplayName = displayName;
+        Order = order;
+    }
+
+    public string Name { get; }
+
+    public string? DisplayName { get; }
+
+    public int Order { get; }
+}

@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the CMS framework: a named group of visitors content can be personalised for.
+ */
+namespace EPiServer.Personalization.VisitorGroups;
+
+public class VisitorGroup
+{
+    public VisitorGroup(Guid id, string name)
+    {
+        Id = id;
+        Name = name;
+    }
+
+    public Guid Id { get; }
+
+    public string Name { get; }
+}

@@ -1,0 +1,19 @@
+/*
+ * Stand-in for the CMS framework: a property holding a GUID.
+ */
+using EPiServer.Core;
+
+namespace EPiServer.SpecializedProperties;
+
+public class PropertyGuid : PropertyData
+{
+    public Guid? Guid
+    {
+        get => (Guid?)Value;
+        set => Value = value;
+    }
+
+    public override PropertyDataType Type => PropertyDataType.String;
+
+    public override Type PropertyValueType => typeof(Guid);
+}
