@@ -1,8 +1,8 @@
 /*
  * Stand-in for the CMS framework: an ordered list of access control entries with an inheritance
  * flag. An entry for a name and identity kind already in the list replaces it. The access a
- * principal has is the union of the entries that match it. Two lists are equal when their
- * inheritance flag and their set of entries are equal.
+ * principal has is the union of the entries that match it, or full access for the administrators
+ * role. Two lists are equal when their inheritance flag and their set of entries are equal.
  */
 using System.Collections;
 using System.Security.Principal;
@@ -42,11 +42,13 @@ public class AccessControlList : IEditableSecurityDescriptor, IEnumerable<Access
     public void Clear() => _entries.Clear();
 
     /// <summary>
-    /// The rights of every entry that matches the principal, combined.
+    /// The rights of every entry that matches the principal, combined; the administrators role
+    /// has full access whatever the entries say.
     /// </summary>
-    internal AccessLevel GetAccessLevel(IPrincipal? principal) => _entries
-        .Where(e => e.Matches(principal))
-        .Aggregate(AccessLevel.NoAccess, (level, e) => level | e.Access);
+    internal AccessLevel GetAccessLevel(IPrincipal? principal) =>
+        principal?.IsInRole(ContentSecurityRepository.AdministratorsRole) == true
+            ? AccessLevel.FullAccess
+            : _entries.Where(e => e.Matches(principal)).Aggregate(AccessLevel.NoAccess, (level, e) => level | e.Access);
 
     /// <summary>
     /// True when the entries give the principal every right in <paramref name="access"/>;

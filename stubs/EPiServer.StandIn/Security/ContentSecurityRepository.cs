@@ -13,7 +13,7 @@ namespace EPiServer.Security;
 public sealed class ContentSecurityRepository : IContentSecurityRepository
 {
     /// <summary>
-    /// The role the default list gives full access.
+    /// The role with full access to all content, named in the default list.
     /// </summary>
     public const string AdministratorsRole = "Administrators";
 

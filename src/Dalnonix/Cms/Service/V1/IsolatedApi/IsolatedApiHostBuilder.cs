@@ -20,6 +20,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Dalnonix.Cms.Service.V1.Documentation;
 using Dalnonix.Cms.Service.V1.Json;
+using Dalnonix.Cms.Service.V1.Problems;
 
 namespace Dalnonix.Cms.Service.V1.IsolatedApi;
 
@@ -74,6 +75,7 @@ internal sealed class IsolatedApiHostBuilder(IServiceCollection hostServices) : 
         services.AddOpenApiDocumentation();
         services.AddControllers(o => o.Conventions.Add(new ExperimentalApiConvention(host.GetRequiredService<IConfiguration>())))
             .AddJsonOptions(o => o.JsonSerializerOptions.ConfigureForCoreModels())
+            .ConfigureApiBehaviorOptions(o => o.InvalidModelStateResponseFactory = InvalidModelStateErrorProcessor.CreateProblemResult)
             .ConfigureApplicationPartManager(manager =>
             {
                 manager.ApplicationParts.Clear();
