@@ -1,7 +1,8 @@
 /*
  * Stand-in for the CMS framework: keeps applications in memory by name, ignoring case. Saving
- * stamps the application, keeps its default flag and asset folder, and refuses an empty name or a
- * preview URL format that is neither an http(s) URL nor a path. Enabling assets creates a folder
+ * stamps the application, stores its entry point without version, keeps its default flag and
+ * asset folder, and refuses an empty name or a preview URL format that is neither an http(s) URL
+ * nor a path. Enabling assets creates a folder
  * for the application under the global assets.
  */
 using System.ComponentModel.DataAnnotations;
@@ -57,6 +58,7 @@ public sealed class ApplicationRepository : IApplicationRepository
             application.CreatedBy = existing is null ? user : existing.CreatedBy;
             application.Saved = now;
             application.SavedBy = user;
+            SetEntryPoint(application, (application as IRoutableApplication)?.EntryPoint?.ToReferenceWithoutVersion());
             if (existing is not null)
             {
                 SetDefault(application, (existing as IRoutableApplication)?.IsDefault ?? false);
@@ -145,7 +147,7 @@ public sealed class ApplicationRepository : IApplicationRepository
 
     private static bool IsUrlOrPath(string? format) =>
         !string.IsNullOrEmpty(format)
-        && (Uri.TryCreate(format, UriKind.Absolute, out var uri) ? uri.Scheme is "http" or "https" : format.StartsWith('/'));
+        && (format.StartsWith('/') || (Uri.TryCreate(format, UriKind.Absolute, out var uri) && uri.Scheme is "http" or "https"));
 
     /// <summary>
     /// The name a format key has in validation member names: the base type name, the content type
@@ -160,6 +162,14 @@ public sealed class ApplicationRepository : IApplicationRepository
             website.IsDefault = isDefault;
         else if (application is InProcessWebsite inProcess)
             inProcess.IsDefault = isDefault;
+    }
+
+    private static void SetEntryPoint(Application application, ContentReference? entryPoint)
+    {
+        if (application is Website website && entryPoint is not null)
+            website.EntryPoint = entryPoint;
+        else if (application is InProcessWebsite inProcess && entryPoint is not null)
+            inProcess.EntryPoint = entryPoint;
     }
 
     private static void SetAssetsRoot(Application application, ContentReference? assetsRoot)

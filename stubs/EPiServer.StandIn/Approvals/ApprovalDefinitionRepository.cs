@@ -96,10 +96,10 @@ public sealed class ApprovalDefinitionRepository : IApprovalDefinitionRepository
         return Task.CompletedTask;
     }
 
-    public Task DeleteAsync(IEnumerable<int> ids)
+    public async Task DeleteAsync(IEnumerable<int> ids)
     {
         var idSet = ids.ToHashSet();
-        if (_services.GetRequiredService<IApprovalRepository>() is ApprovalRepository approvals && approvals.AnyInReview(idSet))
+        if (_services.GetRequiredService<IApprovalRepository>() is ApprovalRepository approvals && await approvals.AnyInReviewAsync(idSet))
             throw new ApprovalInReviewException("The approval definition is used by approvals that are in review.");
 
         lock (_lock)
@@ -107,8 +107,6 @@ public sealed class ApprovalDefinitionRepository : IApprovalDefinitionRepository
             foreach (var id in idSet)
                 _definitions.Remove(id);
         }
-
-        return Task.CompletedTask;
     }
 
     /// <summary>

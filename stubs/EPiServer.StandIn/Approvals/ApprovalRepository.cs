@@ -5,6 +5,7 @@
  */
 using EPiServer.Approvals.ContentApprovals;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 using EPiServer.Security;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -66,10 +67,23 @@ public sealed class ApprovalRepository : IApprovalRepository
             return _approvals.TryGetValue(id, out var approval) ? approval : null;
     }
 
-    internal bool AnyInReview(ISet<int> definitionIds)
+    /// <summary>
+    /// True when a version in review follows one of the definitions; every version in review gets
+    /// its approval first.
+    /// </summary>
+    internal async Task<bool> AnyInReviewAsync(ISet<int> definitionIds)
     {
-        lock (_lock)
-            return _approvals.Values.Any(a => a.Status == ApprovalStatus.InReview && definitionIds.Contains(a.DefinitionID));
+        var inReview = _services.GetRequiredService<IContentVersionRepository>()
+            .List(new VersionFilter { Statuses = [VersionStatus.AwaitingApproval] }, 0, int.MaxValue, out _)
+            .Select(v => v.ContentLink)
+            .ToList();
+        foreach (var versionLink in inReview)
+        {
+            if (await GetAsync(versionLink) is { } approval && definitionIds.Contains(approval.DefinitionID))
+                return true;
+        }
+
+        return false;
     }
 
     private ContentApproval? FindInReview(ContentReference versionLink)
