@@ -73,7 +73,11 @@ internal sealed class IsolatedApiHostBuilder(IServiceCollection hostServices) : 
         services.AddSingleton(new HostServices(host));
         services.AddAuthorization();
         services.AddOpenApiDocumentation();
-        services.AddControllers(o => o.Conventions.Add(new ExperimentalApiConvention(host.GetRequiredService<IConfiguration>())))
+        services.AddControllers(o =>
+            {
+                o.Conventions.Add(new ExperimentalApiConvention(host.GetRequiredService<IConfiguration>()));
+                o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
+            })
             .AddJsonOptions(o => o.JsonSerializerOptions.ConfigureForCoreModels())
             .ConfigureApiBehaviorOptions(o => o.InvalidModelStateResponseFactory = InvalidModelStateErrorProcessor.CreateProblemResult)
             .ConfigureApplicationPartManager(manager =>
