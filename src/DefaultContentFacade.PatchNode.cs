@@ -62,6 +62,12 @@ internal partial class DefaultContentFacade
                 context.Problem(detail: AccessControlListMapper.MapAccessDeniedToPublic(_contentReferenceMapper.MapToPublic(e.ContentLink)?.Key!, e), status: StatusCodes.Status403Forbidden);
                 return;
             }
+            catch (EPiServerException e)
+            {
+                // The CMS refuses a move below the item itself, as it refuses such a copy.
+                context.Problem("InvalidOperation", e.Message);
+                return;
+            }
         }
 
         // The node is read again so the result shows its new container or owner.

@@ -61,8 +61,9 @@ namespace Dalnonix.Cms.Service.V1.Content
             MultipartSection? section;
             try {
                 section = await reader.ReadNextSectionAsync(cancellationToken);
-            } catch (IOException) {
-                // there was no suffix boundary. The body of the request was cut
+            } catch (IOException e) when (e is not Microsoft.AspNetCore.Http.BadHttpRequestException) {
+                // there was no suffix boundary. The body of the request was cut (a body above the
+                // size limit is left to the server, which answers 413)
                 bindingContext.ModelState.AddModelError(string.Empty, "Problem in multi-part request, no sections found.");
                 return;
             }
