@@ -5,6 +5,7 @@
  * the host's, so controllers get the facades registered in the host container.
  */
 using System.Reflection;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -69,6 +70,8 @@ internal sealed class IsolatedApiHostBuilder(IServiceCollection hostServices) : 
         services.AddSingleton(host.GetRequiredService<System.Diagnostics.DiagnosticListener>());
         services.AddSingleton<System.Diagnostics.DiagnosticSource>(host.GetRequiredService<System.Diagnostics.DiagnosticListener>());
         services.AddSingleton(host.GetRequiredService<IOptions<AuthorizationOptions>>());
+        // The host's schemes, so the API's forbid and challenge use the host's default scheme.
+        services.AddSingleton(host.GetRequiredService<IOptions<AuthenticationOptions>>());
         services.AddSingleton(typeof(HostApplicationOptions<>), typeof(HostOptions<>));
         services.AddSingleton(new HostServices(host));
         services.AddAuthorization();
