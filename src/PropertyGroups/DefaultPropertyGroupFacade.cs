@@ -308,7 +308,7 @@ internal partial record ListPropertyGroupOptions
     /// <summary>
     /// Shared instance with no source filter.
     /// </summary>
-    public static new readonly ListPropertyGroupOptions Default = new ListPropertyGroupOptions(Sources: null);
+    public static readonly ListPropertyGroupOptions Default = new ListPropertyGroupOptions(Sources: null);
     private readonly IEnumerable<string> _sources;
 
     public ListPropertyGroupOptions(IEnumerable<string>? Sources = null)

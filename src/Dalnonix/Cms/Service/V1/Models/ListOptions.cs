@@ -8,8 +8,6 @@ namespace Dalnonix.Cms.Service.V1.Models;
 
 internal record ListOptions
 {
-    public static readonly ListOptions Default = new();
-
     [Range(0, int.MaxValue)]
     public int PageIndex { get; init; }
 

@@ -21,7 +21,7 @@ internal static class PagedEnumerable
 
     public static IPagedEnumerable<T> Empty<T>()
     {
-        return new PagedEnumerable<T>([], 0, ListOptions.Default.PageSize, 0);
+        return new PagedEnumerable<T>([], 0, new ListOptions().PageSize, 0);
     }
 }
 
