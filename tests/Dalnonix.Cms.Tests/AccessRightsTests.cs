@@ -2,7 +2,6 @@
  * Experimental access rights routes over HTTP, for administrators only: get (inherited on request),
  * create (conflicts, invalid entries, read-only isInherited), patch and delete (back to inheritance).
  */
-using System.Net;
 using Microsoft.AspNetCore.Mvc.Testing;
 using static System.Net.HttpStatusCode;
 
@@ -15,7 +14,7 @@ public class AccessRightsTests(WebApplicationFactory<Program> factory) : ApiTest
     [Fact]
     public async Task Get_returns_explicit_lists_and_inherited_ones_only_with_the_hint()
     {
-        var key = await CreateContent();
+        var (key, _) = await CreatePage();
 
         var root = await Json(await Get(Content + RootKey));
         var plain = await Get(Content + key);
@@ -41,7 +40,7 @@ public class AccessRightsTests(WebApplicationFactory<Program> factory) : ApiTest
     [Fact]
     public async Task Create_replaces_inheritance_and_a_second_create_conflicts()
     {
-        var key = await CreateContent();
+        var (key, _) = await CreatePage();
 
         var created = await Post(Content + key, Rights("Editors", "role", "read", "edit"));
         var again = await Post(Content + key, Rights("Editors", "role", "read"));
@@ -55,7 +54,7 @@ public class AccessRightsTests(WebApplicationFactory<Program> factory) : ApiTest
     [Fact]
     public async Task Create_reports_unknown_content_and_invalid_entries()
     {
-        var key = await CreateContent();
+        var (key, _) = await CreatePage();
 
         var unknown = await Post($"{Content}{Guid.NewGuid():N}", Rights("Editors", "role", "read"));
         var invalid = await Json(await Post(Content + key, Rights("Editors", "bogus", "fly")));
@@ -70,19 +69,19 @@ public class AccessRightsTests(WebApplicationFactory<Program> factory) : ApiTest
     [Fact]
     public async Task Patch_replaces_the_entries_of_an_explicit_list_only()
     {
-        var key = await CreateContent();
+        var (key, _) = await CreatePage();
         await Post(Content + key, Rights("Editors", "role", "read"));
 
         var patched = await Patch(Content + key, Rights("bob", "user", "publish"));
 
         Assert.Equal("bob", (await Json(patched)).GetProperty("entries")[0].GetProperty("name").GetString());
-        Assert.Equal(NotFound, (await Patch(Content + await CreateContent(), Rights("bob", "user", "read"))).StatusCode);
+        Assert.Equal(NotFound, (await Patch(Content + (await CreatePage()).Key, Rights("bob", "user", "read"))).StatusCode);
     }
 
     [Fact]
     public async Task Delete_returns_the_removed_entries_and_restores_inheritance()
     {
-        var key = await CreateContent();
+        var (key, _) = await CreatePage();
         await Post(Content + key, Rights("Editors", "role", "read"));
 
         var response = await Delete(Content + key);
@@ -90,16 +89,5 @@ public class AccessRightsTests(WebApplicationFactory<Program> factory) : ApiTest
         Assert.Equal("Editors", (await Json(response)).GetProperty("entries")[0].GetProperty("name").GetString());
         Assert.Equal(NotFound, (await Get(Content + key)).StatusCode);
         Assert.Equal(NotFound, (await Delete(Content + key)).StatusCode);
-    }
-
-    private static object Rights(string name, string type, params string[] access) =>
-        new { entries = new[] { new { name, type, access } } };
-
-    private async Task<string> CreateContent()
-    {
-        var type = "T" + Guid.NewGuid().ToString("N")[..12];
-        await Post("contenttypes", new { key = type, baseType = "_page" });
-        var response = await Post("content", new { container = RootKey, contentType = type, initialVersion = new { locale = "en", displayName = "Item" } });
-        return (await Json(response)).GetProperty("key").GetString()!;
     }
 }

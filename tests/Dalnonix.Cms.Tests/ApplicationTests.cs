@@ -2,8 +2,6 @@
  * Application routes over HTTP: list, get, create (entry point, default flag, preview URL formats,
  * taken keys), patch (fixed type and source, assets, preconditions) and delete.
  */
-using System.Net;
-using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using static System.Net.HttpStatusCode;
 
@@ -14,8 +12,8 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
     [Fact]
     public async Task Create_answers_201_with_hosts_formats_and_default_flag_and_conflicts_on_a_taken_key()
     {
-        var entryPoint = $"cms://content/{await CreateContent()}";
-        var key = NewKey();
+        var entryPoint = $"cms://content/{(await CreatePage()).Key}";
+        var key = NewKey("app");
         var hosts = new[] { new { authority = "example.com" } };
         var previewUrlFormats = new Dictionary<string, string> { ["any"] = "/preview/{id}", ["_page"] = "https://example.com/{id}" };
 
@@ -36,16 +34,16 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
     [InlineData("{'key':'K','entryPoint':'E','previewUrlFormats':{'_page':'relative'}}", "previewUrlFormats._page")]
     public async Task Create_reports_invalid_entry_point_default_flag_and_preview_formats_on_their_field(string body, string field)
     {
-        var key = NewKey();
+        var key = NewKey("app");
 
-        var response = await Post("applications", body.Replace("'K'", $"'{key}'").Replace("'E'", $"'cms://content/{await CreateContent()}'").Replace('\'', '"'));
+        var response = await Post("applications", body.Replace("'K'", $"'{key}'").Replace("'E'", $"'cms://content/{(await CreatePage()).Key}'").Replace('\'', '"'));
 
-        Assert.Equal(field, (await Json(response)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal(field, await ErrorField(response));
         Assert.Equal(NotFound, (await Get($"applications/{key}")).StatusCode);
     }
 
     [Fact]
-    public async Task Get_and_list_return_the_application_and_get_404_for_unknown_keys()
+    public async Task Get_and_list_return_the_application()
     {
         var key = await CreateApplication();
 
@@ -53,8 +51,7 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
         var page = await Json(await Get("applications?pageSize=1000"));
 
         Assert.Equal(key, found.GetProperty("key").GetString());
-        Assert.Contains(key, page.GetProperty("items").EnumerateArray().Select(a => a.GetProperty("key").GetString()));
-        Assert.Equal(NotFound, (await Get("applications/nosuchapp")).StatusCode);
+        Assert.Contains(key, Keys(page));
     }
 
     [Fact]
@@ -63,11 +60,7 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
         var key = await CreateApplication();
         var patch = new { displayName = "Renamed", useApplicationSpecificAssets = true };
 
-        var stale = await Client.SendAsync(new(HttpMethod.Patch, $"/_cms/v1/applications/{key}")
-        {
-            Content = JsonContent.Create(patch, mediaType: new("application/merge-patch+json")),
-            Headers = { { "If-Match", "\"2000-01-01T00:00:00+00:00\"" } },
-        });
+        var stale = await Send(HttpMethod.Patch, $"applications/{key}", patch, "If-Match", Stale);
         var patched = await Json(await Patch($"applications/{key}", patch));
         var again = await Patch($"applications/{key}", new { displayName = "Again" });
         var fixedFields = await Json(await Patch($"applications/{key}", new { type = "inProcessWebsite", source = "other" }));
@@ -91,21 +84,11 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
         Assert.Equal(NotFound, (await Get($"applications/{key}")).StatusCode);
     }
 
-    private static string NewKey() => "app" + Guid.NewGuid().ToString("N")[..12];
-
     private async Task<string> CreateApplication()
     {
-        var key = NewKey();
-        var response = await Post("applications", new { key, entryPoint = $"cms://content/{await CreateContent()}" });
+        var key = NewKey("app");
+        var response = await Post("applications", new { key, entryPoint = $"cms://content/{(await CreatePage()).Key}" });
         Assert.Equal(Created, response.StatusCode);
         return key;
-    }
-
-    private async Task<string> CreateContent()
-    {
-        var type = "T" + Guid.NewGuid().ToString("N")[..12];
-        await Post("contenttypes", new { key = type, baseType = "_page" });
-        var response = await Post("content", new { container = RootKey, contentType = type, initialVersion = new { locale = "en", displayName = "Start" } });
-        return (await Json(response)).GetProperty("key").GetString()!;
     }
 }

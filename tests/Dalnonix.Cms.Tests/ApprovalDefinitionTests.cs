@@ -2,8 +2,6 @@
  * Experimental approval definition routes over HTTP: get (inherited on request, Administer needed),
  * create (conflicts, invalid definitions), patch (steps, preconditions), delete (not while in review).
  */
-using System.Net;
-using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using static System.Net.HttpStatusCode;
 
@@ -76,17 +74,13 @@ public class ApprovalDefinitionTests(WebApplicationFactory<Program> factory) : A
         var (parent, child) = await CreateTree();
         await Post(Content + parent, Definition);
 
-        var stale = await Client.SendAsync(new(HttpMethod.Patch, $"/_cms/v1/{Content}{parent}")
-        {
-            Content = JsonContent.Create(new { allowSelfApproval = true }, mediaType: new("application/merge-patch+json")),
-            Headers = { { "If-Match", "\"2000-01-01T00:00:00+00:00\"" } },
-        });
+        var stale = await Send(HttpMethod.Patch, $"{Content}{parent}", new { allowSelfApproval = true }, "If-Match", Stale);
         var patched = await Patch(Content + parent, new { allowSelfApproval = true });
         var noSteps = await Patch(Content + parent, new { steps = Array.Empty<object>() });
 
         Assert.Equal(PreconditionFailed, stale.StatusCode);
         Assert.True((await Json(patched)).GetProperty("allowSelfApproval").GetBoolean());
-        Assert.Equal("steps", (await Json(noSteps)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal("steps", await ErrorField(noSteps));
         Assert.Equal(NotFound, (await Patch(Content + child, new { allowSelfApproval = true })).StatusCode);
     }
 
@@ -120,16 +114,8 @@ public class ApprovalDefinitionTests(WebApplicationFactory<Program> factory) : A
     // A page under the root and a child page under it.
     private async Task<(string Parent, string Child)> CreateTree()
     {
-        var (childType, parentType) = ("T" + Guid.NewGuid().ToString("N")[..12], "T" + Guid.NewGuid().ToString("N")[..12]);
-        await Post("contenttypes", new { key = childType, baseType = "_page" });
-        await Post("contenttypes", new { key = parentType, baseType = "_page", mayContainTypes = new[] { childType } });
-        var parent = await CreateContent(RootKey, parentType);
-        return (parent, await CreateContent(parent, childType));
-    }
-
-    private async Task<string> CreateContent(string container, string contentType)
-    {
-        var response = await Post("content", new { container, contentType, initialVersion = new { locale = "en", displayName = "Item" } });
-        return (await Json(response)).GetProperty("key").GetString()!;
+        var childType = await CreateType("_page");
+        var (parent, _) = await CreateContent(await CreateType("_page", new { mayContainTypes = new[] { childType } }));
+        return (parent, (await CreateContent(childType, parent)).Key);
     }
 }

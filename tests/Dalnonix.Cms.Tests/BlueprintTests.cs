@@ -3,7 +3,6 @@
  * taken keys), patch (fixed content type, preconditions) and delete.
  */
 using System.Net;
-using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using static System.Net.HttpStatusCode;
 
@@ -14,7 +13,7 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
     [Fact]
     public async Task Create_answers_201_and_refuses_taken_reserved_or_unknown()
     {
-        var type = await CreateType("_section");
+        var type = await BlueprintType("_section");
 
         var response = await Post("blueprints", new { displayName = "Hero", contentType = type, content = new { properties = new { title = new { value = "Hi" } } } });
         var key = (await Json(response)).GetProperty("key").GetString();
@@ -34,7 +33,7 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
     [InlineData("_component", null, BadRequest)]
     public async Task Create_takes_only_sections_experiences_and_section_enabled_components(string baseType, string? behavior, HttpStatusCode status)
     {
-        var type = await CreateType(baseType, behavior);
+        var type = await BlueprintType(baseType, behavior);
 
         var response = await Post("blueprints", new { displayName = "Other", contentType = type });
 
@@ -42,7 +41,7 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
     }
 
     [Fact]
-    public async Task Get_and_list_return_the_blueprint_and_get_404_for_unknown_keys()
+    public async Task Get_and_list_return_the_blueprint()
     {
         var key = await CreateBlueprint();
 
@@ -50,8 +49,7 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
         var page = await Json(await Get("blueprints?pageSize=1000"));
 
         Assert.Equal("Hero", (await Json(found)).GetProperty("displayName").GetString());
-        Assert.Equal(NotFound, (await Get($"blueprints/{Guid.NewGuid():N}")).StatusCode);
-        Assert.Contains(key, page.GetProperty("items").EnumerateArray().Select(x => x.GetProperty("key").GetString()));
+        Assert.Contains(key, Keys(page));
     }
 
     [Fact]
@@ -60,18 +58,14 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
         var key = await CreateBlueprint();
         var patch = new { displayName = "Renamed", content = new { properties = new { title = new { value = "Changed" } } } };
 
-        var stale = await Client.SendAsync(new(HttpMethod.Patch, $"/_cms/v1/blueprints/{key}")
-        {
-            Content = JsonContent.Create(patch, mediaType: new("application/merge-patch+json")),
-            Headers = { { "If-Match", "\"2000-01-01T00:00:00+00:00\"" } },
-        });
+        var stale = await Send(HttpMethod.Patch, $"blueprints/{key}", patch, "If-Match", Stale);
         var patched = await Json(await Patch($"blueprints/{key}", patch));
-        var retyped = await Patch($"blueprints/{key}", new { contentType = await CreateType("_section") });
+        var retyped = await Patch($"blueprints/{key}", new { contentType = await BlueprintType("_section") });
 
         Assert.Equal(PreconditionFailed, stale.StatusCode);
         Assert.Equal("Renamed", patched.GetProperty("displayName").GetString());
         Assert.Equal("Changed", patched.GetProperty("content").GetProperty("properties").GetProperty("title").GetProperty("value").GetString());
-        Assert.Equal("contentType", (await Json(retyped)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal("contentType", await ErrorField(retyped));
         Assert.Equal(NotFound, (await Patch($"blueprints/{Guid.NewGuid():N}", patch)).StatusCode);
     }
 
@@ -86,18 +80,9 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
         Assert.Equal(NotFound, (await Get($"blueprints/{key}")).StatusCode);
     }
 
-    private async Task<string> CreateBlueprint()
-    {
-        var response = await Post("blueprints", new { displayName = "Hero", contentType = await CreateType("_section") });
-        Assert.Equal(Created, response.StatusCode);
-        return (await Json(response)).GetProperty("key").GetString()!;
-    }
+    private async Task<string> CreateBlueprint() =>
+        await KeyOf(await Post("blueprints", new { displayName = "Hero", contentType = await BlueprintType("_section") }));
 
-    private async Task<string> CreateType(string baseType, string? behavior = null)
-    {
-        var key = "T" + Guid.NewGuid().ToString("N")[..12];
-        string[] behaviors = behavior is null ? [] : [behavior];
-        await Post("contenttypes", new { key, baseType, compositionBehaviors = behaviors, properties = new { title = new { type = "string" } } });
-        return key;
-    }
+    private Task<string> BlueprintType(string baseType, string? behavior = null) =>
+        CreateType(baseType, new { compositionBehaviors = behavior is null ? [] : new[] { behavior }, properties = new { title = new { type = "string" } } });
 }

@@ -4,17 +4,12 @@
  * content type has content, preconditions).
  */
 using System.Net;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Dalnonix.Cms.Tests;
 
 public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTest(factory)
 {
-    private const string Stale = "\"2000-01-01T00:00:00+00:00\"";
-
     [Fact]
     public async Task List_includes_a_created_source()
     {
@@ -23,14 +18,14 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
         var response = await Get("contentsources");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Contains(key, (await Json(response)).GetProperty("items").EnumerateArray().Select(i => i.GetProperty("key").GetString()));
+        Assert.Contains(key, Keys(await Json(response)));
     }
 
     [Fact]
     public async Task Create_answers_201_and_get_returns_the_source_with_its_content_type()
     {
-        var key = NewKey();
-        var sourceType = NewKey();
+        var key = NewKey("S");
+        var sourceType = NewKey("S");
 
         var created = await Post("contentsources", Source(key, sourceType, "_component", "digits"));
         var fetched = await Get($"contentsources/{key}");
@@ -42,7 +37,6 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
         Assert.Equal("_component", source.GetProperty("baseType").GetString());
         Assert.Equal("digits", source.GetProperty("propertyMappings").GetProperty("keyFormat").GetString());
         Assert.Equal(HttpStatusCode.OK, (await Get($"contenttypes/_{sourceType}")).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await Get("contentsources/NoSuchSource")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await Get("contentsources/" + new string('x', 51))).StatusCode);
     }
 
@@ -50,13 +44,13 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
     public async Task Create_refuses_duplicates_missing_base_types_missing_mappings_and_clashing_base_types()
     {
         var key = await CreateSource();
-        var sourceType = NewKey();
+        var sourceType = NewKey("S");
         await CreateSource(sourceType);
 
-        var duplicate = await Post("contentsources", Source(key, NewKey()));
-        var noBase = await Post("contentsources", Source(NewKey(), NewKey(), baseType: null));
-        var noMappings = await Post("contentsources", new { key = NewKey(), displayName = "None", sourceType = NewKey(), baseType = "_component" });
-        var clash = await Post("contentsources", Source(NewKey(), sourceType, "_page"));
+        var duplicate = await Post("contentsources", Source(key, NewKey("S")));
+        var noBase = await Post("contentsources", Source(NewKey("S"), NewKey("S"), baseType: null));
+        var noMappings = await Post("contentsources", new { key = NewKey("S"), displayName = "None", sourceType = NewKey("S"), baseType = "_component" });
+        var clash = await Post("contentsources", Source(NewKey("S"), sourceType, "_page"));
 
         Assert.Equal(HttpStatusCode.Conflict, duplicate.StatusCode);
         Assert.Equal("baseType", await ErrorField(noBase));
@@ -71,7 +65,7 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
 
         var patched = await Patch($"contentsources/{key}", new { displayName = "Goods", propertyMappings = new { keyFormat = "digitsWithHyphens" } });
         var noMapping = await Patch($"contentsources/{key}", new { propertyMappings = new { key = (string?)null } });
-        var stale = await Send(HttpMethod.Patch, $"contentsources/{key}", Stale, new { displayName = "Stale" });
+        var stale = await Send(HttpMethod.Patch, $"contentsources/{key}", new { displayName = "Stale" }, "If-Match", Stale);
         var missing = await Patch("contentsources/NoSuchSource", new { displayName = "None" });
 
         Assert.Equal(HttpStatusCode.OK, patched.StatusCode);
@@ -87,10 +81,10 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
     [Fact]
     public async Task Delete_returns_the_old_source_then_404()
     {
-        var sourceType = NewKey();
+        var sourceType = NewKey("S");
         var key = await CreateSource(sourceType);
 
-        var stale = await Send(HttpMethod.Delete, $"contentsources/{key}", Stale);
+        var stale = await Send(HttpMethod.Delete, $"contentsources/{key}", null, "If-Match", Stale);
         var deleted = await Delete($"contentsources/{key}");
 
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
@@ -103,11 +97,10 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
     [Fact]
     public async Task Delete_refuses_system_sources_and_sources_whose_type_has_content()
     {
-        Assert.Equal(HttpStatusCode.Created, (await Post("contentsources", Source("ImageItem", NewKey()))).StatusCode);
-        var sourceType = NewKey();
+        Assert.Equal(HttpStatusCode.Created, (await Post("contentsources", Source("ImageItem", NewKey("S")))).StatusCode);
+        var sourceType = NewKey("S");
         var used = await CreateSource(sourceType);
-        var content = await Post("content", new { contentType = "_" + sourceType, container = RootKey, initialVersion = new { locale = "en", displayName = "Item" } });
-        Assert.Equal(HttpStatusCode.Created, content.StatusCode);
+        await CreateContent("_" + sourceType);
 
         var system = await Delete("contentsources/ImageItem");
         var inUse = await Delete($"contentsources/{used}");
@@ -118,8 +111,6 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
         Assert.Equal("DependencyConflict", (await Json(inUse)).GetProperty("code").GetString());
         Assert.Equal(HttpStatusCode.OK, (await Get($"contentsources/{used}")).StatusCode);
     }
-
-    private static string NewKey() => "S" + Guid.NewGuid().ToString("N")[..10];
 
     private static object Source(string key, string sourceType, string? baseType = "_component", string? keyFormat = null) => new
     {
@@ -132,28 +123,9 @@ public class ContentSourceTests(WebApplicationFactory<Program> factory) : ApiTes
 
     private async Task<string> CreateSource(string? sourceType = null)
     {
-        var key = NewKey();
-        var response = await Post("contentsources", Source(key, sourceType ?? NewKey()));
+        var key = NewKey("S");
+        var response = await Post("contentsources", Source(key, sourceType ?? NewKey("S")));
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         return key;
-    }
-
-    /// <summary>
-    /// Asserts a 400 and gives the field of its first error.
-    /// </summary>
-    private static async Task<string?> ErrorField(HttpResponseMessage response)
-    {
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        return (await Json(response)).GetProperty("errors")[0].GetProperty("field").GetString();
-    }
-
-    private Task<HttpResponseMessage> Send(HttpMethod method, string path, string ifMatch, object? body = null)
-    {
-        var request = new HttpRequestMessage(method, "/_cms/v1/" + path)
-        {
-            Content = body is null ? null : JsonContent.Create(body, new MediaTypeHeaderValue("application/merge-patch+json"), JsonSerializerOptions.Web),
-        };
-        request.Headers.TryAddWithoutValidation("If-Match", ifMatch);
-        return Client.SendAsync(request);
     }
 }

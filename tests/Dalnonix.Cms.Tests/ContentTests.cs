@@ -37,10 +37,8 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
     public async Task Create_with_minimal_preference_still_points_at_the_new_node()
     {
         var key = Guid.NewGuid().ToString("N");
-        var request = new HttpRequestMessage(HttpMethod.Post, "/_cms/v1/content") { Content = JsonBody(Folder(RootKey, key)) };
-        request.Headers.Add("Prefer", "return=minimal");
 
-        var response = await Client.SendAsync(request);
+        var response = await Send(HttpMethod.Post, "content", Folder(RootKey, key), "Prefer", "return=minimal");
 
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         Assert.EndsWith("/content/" + key, response.Headers.Location!.ToString(), StringComparison.OrdinalIgnoreCase);
@@ -83,8 +81,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
 
         var response = await Post("content", body);
 
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        Assert.Equal(field, (await Json(response)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal(field, await ErrorField(response));
     }
 
     [Fact]
@@ -114,7 +111,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(target, (await Json(response)).GetProperty("container").GetString());
         Assert.Equal(target, (await Json(await Get("content/" + key))).GetProperty("container").GetString());
-        Assert.Equal(key, (await Json(await Get($"content/{target}/items"))).GetProperty("items")[0].GetProperty("key").GetString());
+        Assert.Equal([key], Keys(await Json(await Get($"content/{target}/items"))));
     }
 
     [Fact]
@@ -127,7 +124,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(page, (await Json(response)).GetProperty("owner").GetString());
-        Assert.Equal(key, (await Json(await Get($"content/{page}/assets"))).GetProperty("items")[0].GetProperty("key").GetString());
+        Assert.Equal([key], Keys(await Json(await Get($"content/{page}/assets"))));
     }
 
     [Theory]
@@ -155,7 +152,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
     {
         var key = await CreateFolder(RootKey);
 
-        var response = await Client.PatchAsync("/_cms/v1/content/" + key, JsonBody(new { container = RootKey }));
+        var response = await Client.PatchAsync("/_cms/v1/content/" + key, JsonContent.Create(new { container = RootKey }));
 
         Assert.Equal(HttpStatusCode.UnsupportedMediaType, response.StatusCode);
     }
@@ -167,14 +164,9 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
     {
         var folder = await CreateFolder(RootKey);
         var key = await CreateFolder(folder);
-        var request = new HttpRequestMessage(new HttpMethod(method), "/_cms/v1/content/" + key);
-        if (method == "PATCH")
-        {
-            request.Content = new StringContent($$"""{"container":"{{RootKey}}"}""", Encoding.UTF8, "application/merge-patch+json");
-        }
-        request.Headers.Add("If-Unmodified-Since", "Sat, 01 Jan 2000 00:00:00 GMT");
+        var body = method == "PATCH" ? new { container = RootKey } : null;
 
-        var response = await Client.SendAsync(request);
+        var response = await Send(new HttpMethod(method), "content/" + key, body, "If-Unmodified-Since", "Sat, 01 Jan 2000 00:00:00 GMT");
 
         Assert.Equal(HttpStatusCode.PreconditionFailed, response.StatusCode);
         Assert.Equal(folder, (await Json(await Get("content/" + key))).GetProperty("container").GetString());
@@ -200,10 +192,8 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
     {
         var key = await CreateFolder(RootKey);
         await Delete("content/" + key);
-        var request = new HttpRequestMessage(HttpMethod.Delete, "/_cms/v1/content/" + key);
-        request.Headers.Add("cms-permanent-delete", "true");
 
-        var response = await Client.SendAsync(request);
+        var response = await Send(HttpMethod.Delete, "content/" + key, null, "cms-permanent-delete", "true");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await Get($"content/{key}?acceptResource=removed")).StatusCode);
@@ -332,10 +322,10 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
         var secondPage = await Json(await Get($"content/{folder}/items?pageSize=1&pageIndex=1"));
 
         Assert.Equal(2, all.GetProperty("totalCount").GetInt32());
-        Assert.Equal(page, byBaseType.GetProperty("items").EnumerateArray().Single().GetProperty("key").GetString());
-        Assert.Equal(child, byTypes.GetProperty("items").EnumerateArray().Single().GetProperty("key").GetString());
+        Assert.Equal([page], Keys(byBaseType));
+        Assert.Equal([child], Keys(byTypes));
         Assert.Equal(2, secondPage.GetProperty("totalCount").GetInt32());
-        Assert.Equal(page, secondPage.GetProperty("items").EnumerateArray().Single().GetProperty("key").GetString());
+        Assert.Equal([page], Keys(secondPage));
     }
 
     [Fact]
@@ -366,8 +356,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
         var response = await Get($"content/{key}/path");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        var keys = (await Json(response)).GetProperty("items").EnumerateArray().Select(n => n.GetProperty("key").GetString());
-        Assert.Equal([outer, inner, key], keys);
+        Assert.Equal([outer, inner, key], Keys(await Json(response)));
         Assert.Equal(0, (await Json(await Get($"content/{RootKey}/path"))).GetProperty("totalCount").GetInt32());
     }
 
@@ -382,13 +371,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
     [InlineData("POST", ":undelete")]
     public async Task Missing_key_is_not_found(string method, string suffix)
     {
-        var request = new HttpRequestMessage(new HttpMethod(method), $"/_cms/v1/content/{MissingKey}{suffix}");
-        if (method == "PATCH")
-        {
-            request.Content = new StringContent($$"""{"container":"{{RootKey}}"}""", Encoding.UTF8, "application/merge-patch+json");
-        }
-
-        var response = await Client.SendAsync(request);
+        var response = await Send(new HttpMethod(method), $"content/{MissingKey}{suffix}", method == "PATCH" ? new { container = RootKey } : null);
 
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
     }
@@ -400,13 +383,7 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
     [InlineData("POST", ":undelete")]
     public async Task System_root_cannot_be_changed(string method, string suffix)
     {
-        var request = new HttpRequestMessage(new HttpMethod(method), $"/_cms/v1/content/{RootKey}{suffix}");
-        if (method == "PATCH")
-        {
-            request.Content = new StringContent($$"""{"container":"{{MissingKey}}"}""", Encoding.UTF8, "application/merge-patch+json");
-        }
-
-        var response = await Client.SendAsync(request);
+        var response = await Send(new HttpMethod(method), $"content/{RootKey}{suffix}", method == "PATCH" ? new { container = MissingKey } : null);
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Equal("RestrictedResource", (await Json(response)).GetProperty("code").GetString());
@@ -439,8 +416,8 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
         var (client, configuration) = SeparateHost();
         var folder = await KeyOf(await client.PostAsJsonAsync("/_cms/v1/content", Folder(RootKey)));
         var key = await KeyOf(await client.PostAsJsonAsync("/_cms/v1/content", Folder(folder)));
-        await client.PostAsJsonAsync("/_cms/v1/experimental/accessrights/content/" + folder, Rights("Administrators"));
-        await client.PostAsJsonAsync("/_cms/v1/experimental/accessrights/content/" + key, Rights("Everyone"));
+        await client.PostAsJsonAsync("/_cms/v1/experimental/accessrights/content/" + folder, Rights("Administrators", "role", "read"));
+        await client.PostAsJsonAsync("/_cms/v1/experimental/accessrights/content/" + key, Rights("Everyone", "role", "read"));
         configuration["SignIn:Roles:0"] = "Editors";
 
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/_cms/v1/content/" + key)).StatusCode);
@@ -454,9 +431,6 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
         var host = Factory.WithWebHostBuilder(_ => { });
         return (host.CreateClient(), host.Services.GetRequiredService<IConfiguration>());
     }
-
-    private static object Rights(string role) =>
-        new { entries = new[] { new { name = role, type = "role", access = new[] { "read" } } } };
 
     private static object Folder(string container, string? key = null) =>
         new { key, container, contentType = "ContentFolder", initialVersion = new { displayName = "Folder" } };
@@ -472,13 +446,4 @@ public class ContentTests(WebApplicationFactory<Program> factory) : ApiTest(fact
         Assert.True(type.StatusCode is HttpStatusCode.Created or HttpStatusCode.Conflict, type.StatusCode.ToString());
         return await KeyOf(await Post("content", Article(container, "Article")));
     }
-
-    private static async Task<string> KeyOf(HttpResponseMessage response)
-    {
-        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-        return (await Json(response)).GetProperty("key").GetString()!;
-    }
-
-    private static StringContent JsonBody(object body) =>
-        new(JsonSerializer.Serialize(body, JsonSerializerOptions.Web), Encoding.UTF8, "application/json");
 }

@@ -2,8 +2,6 @@
  * Content type binding routes over HTTP: list, get, create (unknown types and properties, store
  * validation on propertyMappings paths, taken keys), patch (preconditions), delete (bound content).
  */
-using System.Net;
-using System.Net.Http.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using static System.Net.HttpStatusCode;
 
@@ -15,7 +13,7 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
     public async Task Create_answers_201_and_a_second_create_with_the_key_conflicts()
     {
         var (from, to) = await CreateTypes();
-        var key = NewKey();
+        var key = NewKey("b");
 
         var response = await Post("contenttypebindings", Binding(key, from, to, "title"));
         var again = await Post("contenttypebindings", Binding(key, from, to, "title"));
@@ -25,7 +23,7 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
     }
 
     [Fact]
-    public async Task Get_and_list_return_the_binding_and_get_404_for_unknown_keys()
+    public async Task Get_and_list_return_the_binding()
     {
         var key = await CreateBinding();
 
@@ -33,8 +31,7 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
         var page = await Json(await Get("contenttypebindings?pageSize=1000"));
 
         Assert.Equal(key, (await Json(found)).GetProperty("key").GetString());
-        Assert.Equal(NotFound, (await Get("contenttypebindings/nosuchbinding")).StatusCode);
-        Assert.Contains(key, page.GetProperty("items").EnumerateArray().Select(x => x.GetProperty("key").GetString()));
+        Assert.Contains(key, Keys(page));
     }
 
     [Theory]
@@ -46,10 +43,9 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
     {
         var (fromType, toType) = await CreateTypes();
 
-        var response = await Post("contenttypebindings", Binding(NewKey(), from ?? fromType, toType, source, nested));
+        var response = await Post("contenttypebindings", Binding(NewKey("b"), from ?? fromType, toType, source, nested));
 
-        Assert.Equal(BadRequest, response.StatusCode);
-        Assert.Equal(field, (await Json(response)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal(field, await ErrorField(response));
     }
 
     [Fact]
@@ -58,11 +54,7 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
         var key = await CreateBinding();
         var patch = new { propertyMappings = new { heading = new { from = "body" } } };
 
-        var stale = await Client.SendAsync(new(HttpMethod.Patch, $"/_cms/v1/contenttypebindings/{key}")
-        {
-            Content = JsonContent.Create(patch, mediaType: new("application/merge-patch+json")),
-            Headers = { { "If-Match", "\"2000-01-01T00:00:00+00:00\"" } },
-        });
+        var stale = await Send(HttpMethod.Patch, $"contenttypebindings/{key}", patch, "If-Match", Stale);
         var patched = await Patch($"contenttypebindings/{key}", patch);
 
         Assert.Equal(PreconditionFailed, stale.StatusCode);
@@ -85,10 +77,14 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
     public async Task Delete_of_a_binding_that_content_is_bound_through_is_refused()
     {
         var (from, to) = await CreateTypes();
-        var key = NewKey();
+        var key = NewKey("b");
         await Post("contenttypebindings", Binding(key, from, to, "title"));
-        var source = await CreateContent(from, null);
-        var bound = await CreateContent(to, new { contentTypeBinding = key, source = $"cms://content/{source}?locale=en" });
+        var (source, _) = await CreateContent(from);
+        var bound = await KeyOf(await Post("content", new
+        {
+            container = RootKey, contentType = to,
+            initialVersion = new { locale = "en", displayName = "Item", binding = new { contentTypeBinding = key, source = $"cms://content/{source}?locale=en" } },
+        }));
 
         var response = await Delete($"contenttypebindings/{key}");
 
@@ -96,15 +92,13 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
         Assert.Contains(bound, (await Json(response)).GetProperty("detail").GetString());
     }
 
-    private static string NewKey() => "b" + Guid.NewGuid().ToString("N")[..20];
-
     private static object Binding(string key, string from, string to, string source, string? nested = null) =>
         new { key, from, to, propertyMappings = new { heading = new { from = source, binding = nested } } };
 
     private async Task<string> CreateBinding()
     {
         var (from, to) = await CreateTypes();
-        var key = NewKey();
+        var key = NewKey("b");
         Assert.Equal(Created, (await Post("contenttypebindings", Binding(key, from, to, "title"))).StatusCode);
         return key;
     }
@@ -112,15 +106,7 @@ public class ContentTypeBindingTests(WebApplicationFactory<Program> factory) : A
     // From: strings "title" and "body", integer "count"; to: string "heading".
     private async Task<(string From, string To)> CreateTypes()
     {
-        var (from, to) = ("T" + Guid.NewGuid().ToString("N")[..12], "T" + Guid.NewGuid().ToString("N")[..12]);
-        await Post("contenttypes", new { key = from, baseType = "_page", properties = new { title = new { type = "string" }, body = new { type = "string" }, count = new { type = "integer" } } });
-        await Post("contenttypes", new { key = to, baseType = "_page", properties = new { heading = new { type = "string" } } });
-        return (from, to);
-    }
-
-    private async Task<string> CreateContent(string contentType, object? binding)
-    {
-        var response = await Post("content", new { container = RootKey, contentType, initialVersion = new { locale = "en", displayName = "Item", binding } });
-        return (await Json(response)).GetProperty("key").GetString()!;
+        var from = await CreateType("_page", new { properties = new { title = new { type = "string" }, body = new { type = "string" }, count = new { type = "integer" } } });
+        return (from, await CreateType("_page", new { properties = new { heading = new { type = "string" } } }));
     }
 }

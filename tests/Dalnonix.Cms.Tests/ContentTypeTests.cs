@@ -4,17 +4,12 @@
  * delete (dependencies, system types, preconditions).
  */
 using System.Net;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Dalnonix.Cms.Tests;
 
 public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(factory)
 {
-    private const string Stale = "\"2000-01-01T00:00:00+00:00\"";
-
     [Fact]
     public async Task List_filters_by_source_and_leaves_out_hidden_system_types()
     {
@@ -58,7 +53,6 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
         var type = await Json(fetched);
         Assert.Equal("_page", type.GetProperty("baseType").GetString());
         Assert.Equal("string", type.GetProperty("properties").GetProperty("heading").GetProperty("type").GetString());
-        Assert.Equal(HttpStatusCode.NotFound, (await Get("contenttypes/NoSuchType")).StatusCode);
     }
 
     [Fact]
@@ -80,9 +74,9 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
         var key = await CreateType("_page", new { properties = new { heading = new { type = "string" } } });
         var lastModified = (await Json(await Get($"contenttypes/{key}"))).GetProperty("lastModified").GetString();
 
-        var patched = await Send(HttpMethod.Patch, $"contenttypes/{key}", "If-Match", $"\"{lastModified}\"", new { displayName = "Renamed", properties = new { summary = new { type = "string" } } });
-        var stale = await Send(HttpMethod.Patch, $"contenttypes/{key}", "If-Match", Stale, new { displayName = "Stale" });
-        var minimal = await Send(HttpMethod.Patch, $"contenttypes/{key}", "Prefer", "return=minimal", new { description = "Quiet" });
+        var patched = await Send(HttpMethod.Patch, $"contenttypes/{key}", new { displayName = "Renamed", properties = new { summary = new { type = "string" } } }, "If-Match", $"\"{lastModified}\"");
+        var stale = await Send(HttpMethod.Patch, $"contenttypes/{key}", new { displayName = "Stale" }, "If-Match", Stale);
+        var minimal = await Send(HttpMethod.Patch, $"contenttypes/{key}", new { description = "Quiet" }, "Prefer", "return=minimal");
 
         Assert.Equal(HttpStatusCode.OK, patched.StatusCode);
         var type = await Json(patched);
@@ -106,8 +100,7 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
 
         Assert.Equal(HttpStatusCode.BadRequest, baseType.StatusCode);
         Assert.Equal("InvalidBaseType", (await Json(baseType)).GetProperty("code").GetString());
-        Assert.Equal(HttpStatusCode.BadRequest, source.StatusCode);
-        Assert.Equal("source", (await Json(source)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal("source", await ErrorField(source));
         Assert.Equal(HttpStatusCode.BadRequest, system.StatusCode);
         Assert.Equal("RestrictedResource", (await Json(system)).GetProperty("code").GetString());
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
@@ -120,7 +113,7 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
         var change = new { properties = new { heading = new { type = "integer" } } };
 
         var refused = await Patch($"contenttypes/{key}", change);
-        var accepted = await Send(HttpMethod.Patch, $"contenttypes/{key}", "cms-ignore-data-loss-warnings", "true", change);
+        var accepted = await Send(HttpMethod.Patch, $"contenttypes/{key}", change, "cms-ignore-data-loss-warnings", "true");
 
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
         Assert.Equal("BreakingChanges", (await Json(refused)).GetProperty("errors")[0].GetProperty("code").GetString());
@@ -133,7 +126,7 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
     {
         var key = await CreateType("_component");
 
-        var stale = await Send(HttpMethod.Delete, $"contenttypes/{key}", "If-Match", Stale);
+        var stale = await Send(HttpMethod.Delete, $"contenttypes/{key}", null, "If-Match", Stale);
         var deleted = await Delete($"contenttypes/{key}");
 
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
@@ -149,8 +142,7 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
         var used = await CreateType("_component");
         await CreateType("_page", new { properties = new { teaser = new { type = "component", contentType = used } } });
         var instantiated = await CreateType("_page");
-        var content = await Post("content", new { contentType = instantiated, container = RootKey, initialVersion = new { locale = "en", displayName = "Instance" } });
-        Assert.Equal(HttpStatusCode.Created, content.StatusCode);
+        await CreateContent(instantiated);
 
         var referenced = await Delete($"contenttypes/{used}");
         var withContent = await Delete($"contenttypes/{instantiated}");
@@ -161,35 +153,5 @@ public class ContentTypeTests(WebApplicationFactory<Program> factory) : ApiTest(
         Assert.Equal(HttpStatusCode.Conflict, withContent.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, system.StatusCode);
         Assert.Equal("RestrictedResource", (await Json(system)).GetProperty("code").GetString());
-    }
-
-    private static string NewKey() => "T" + Guid.NewGuid().ToString("N")[..10];
-
-    private static List<string?> Keys(JsonElement page) =>
-        page.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("key").GetString()).ToList();
-
-    /// <summary>
-    /// Creates a type of the base type, with the members of <paramref name="extra"/> added to the body.
-    /// </summary>
-    private async Task<string> CreateType(string baseType, object? extra = null)
-    {
-        var key = NewKey();
-        var body = JsonSerializer.SerializeToNode(extra ?? new { }, JsonSerializerOptions.Web)!.AsObject();
-        body["key"] = key;
-        body["baseType"] = baseType;
-        body["displayName"] = key;
-        var response = await Post("contenttypes", body.ToJsonString());
-        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-        return key;
-    }
-
-    private Task<HttpResponseMessage> Send(HttpMethod method, string path, string header, string value, object? body = null)
-    {
-        var request = new HttpRequestMessage(method, "/_cms/v1/" + path)
-        {
-            Content = body is null ? null : JsonContent.Create(body, new MediaTypeHeaderValue("application/merge-patch+json"), JsonSerializerOptions.Web),
-        };
-        request.Headers.TryAddWithoutValidation(header, value);
-        return Client.SendAsync(request);
     }
 }

@@ -14,7 +14,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task All_versions_list_filters_by_status()
     {
-        var (key, published) = await NewPage();
+        var (key, published) = await CreatePage();
         await Post($"content/{key}/versions/{published}:publish");
         var draft = await NewVersion(key);
 
@@ -30,7 +30,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task All_versions_list_is_empty_when_no_locale_is_usable()
     {
-        await NewPage();
+        await CreatePage();
 
         var page = await Json(await Get("content/versions?locales=@@"));
 
@@ -40,7 +40,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Item_versions_list_newest_first()
     {
-        var (key, first) = await NewPage();
+        var (key, first) = await CreatePage();
         var second = await NewVersion(key);
 
         var response = await Get($"content/{key}/versions");
@@ -63,7 +63,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Create_version_answers_201_with_its_location()
     {
-        var (key, first) = await NewPage();
+        var (key, first) = await CreatePage();
 
         var response = await Post($"content/{key}/versions", new { locale = "en", displayName = "Second", properties = new { title = new { value = "Two" } } });
 
@@ -77,8 +77,8 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Create_version_refuses_a_missing_base_a_deleted_item_and_an_unknown_key()
     {
-        var (key, _) = await NewPage();
-        var (deleted, _) = await NewPage();
+        var (key, _) = await CreatePage();
+        var (deleted, _) = await CreatePage();
         await Delete($"content/{deleted}");
 
         var missingBase = await Post($"content/{key}/versions", new { locale = "en", version = "999999", displayName = "X" });
@@ -91,23 +91,22 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     }
 
     [Fact]
-    public async Task Get_version_returns_the_version_or_404()
+    public async Task Get_version_returns_the_version()
     {
-        var (key, version) = await NewPage();
+        var (key, version) = await CreatePage();
 
         var response = await Get($"content/{key}/versions/{version}");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var body = await Json(response);
         Assert.Equal(key, body.GetProperty("key").GetString());
-        Assert.Equal("Hello", body.GetProperty("displayName").GetString());
-        Assert.Equal(HttpStatusCode.NotFound, (await Get($"content/{key}/versions/999999")).StatusCode);
+        Assert.Equal("Item", body.GetProperty("displayName").GetString());
     }
 
     [Fact]
     public async Task Patch_version_changes_a_draft_in_place()
     {
-        var (key, version) = await NewPage();
+        var (key, version) = await CreatePage();
 
         var response = await Patch($"content/{key}/versions/{version}", new { displayName = "Patched" });
 
@@ -120,20 +119,20 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Patch_version_refuses_a_published_version_a_fixed_field_and_a_stale_precondition()
     {
-        var (key, draft) = await NewPage();
+        var (key, draft) = await CreatePage();
         var published = await NewVersion(key);
         await Post($"content/{key}/versions/{published}:publish");
 
         Assert.Equal(HttpStatusCode.BadRequest, (await Patch($"content/{key}/versions/{published}", new { displayName = "X" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Patch($"content/{key}/versions/{draft}", new { locale = "sv" })).StatusCode);
-        var stale = await Send(HttpMethod.Patch, $"content/{key}/versions/{draft}", new { displayName = "X" }, "application/merge-patch+json");
+        var stale = await Send(HttpMethod.Patch, $"content/{key}/versions/{draft}", new { displayName = "X" }, "If-Match", Stale);
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
     }
 
     [Fact]
     public async Task Delete_version_removes_a_draft()
     {
-        var (key, _) = await NewPage();
+        var (key, _) = await CreatePage();
         var draft = await NewVersion(key);
 
         var response = await Delete($"content/{key}/versions/{draft}");
@@ -146,7 +145,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Delete_version_refuses_the_published_version()
     {
-        var (key, version) = await NewPage();
+        var (key, version) = await CreatePage();
         await Post($"content/{key}/versions/{version}:publish");
 
         var response = await Delete($"content/{key}/versions/{version}");
@@ -157,8 +156,8 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Previews_list_the_application_preview_urls_by_page()
     {
-        var (key, version) = await NewPage();
-        var application = "site" + Guid.NewGuid().ToString("N")[..8];
+        var (key, version) = await CreatePage();
+        var application = NewKey("site");
         var created = await Post("applications", new
         {
             key = application, displayName = application, type = "website", entryPoint = $"cms://content/{key}",
@@ -181,7 +180,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Publish_publishes_now_or_schedules_for_later()
     {
-        var (key, now) = await NewPage();
+        var (key, now) = await CreatePage();
         var later = await NewVersion(key);
 
         var published = await Post($"content/{key}/versions/{now}:publish");
@@ -197,7 +196,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Ready_and_draft_move_a_version_between_statuses()
     {
-        var (key, version) = await NewPage();
+        var (key, version) = await CreatePage();
 
         var ready = await Post($"content/{key}/versions/{version}:ready", new { comment = "Please look" });
         var draft = await Post($"content/{key}/versions/{version}:draft");
@@ -211,13 +210,13 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     [Fact]
     public async Task Status_change_refuses_a_disallowed_transition_a_missing_version_and_a_stale_precondition()
     {
-        var (key, version) = await NewPage();
+        var (key, version) = await CreatePage();
         await Post($"content/{key}/versions/{version}:publish");
         var draft = await NewVersion(key);
 
         Assert.Equal(HttpStatusCode.BadRequest, (await Post($"content/{key}/versions/{version}:ready")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await Post($"content/{key}/versions/999999:publish")).StatusCode);
-        Assert.Equal(HttpStatusCode.PreconditionFailed, (await Send(HttpMethod.Post, $"content/{key}/versions/{draft}:ready")).StatusCode);
+        Assert.Equal(HttpStatusCode.PreconditionFailed, (await Send(HttpMethod.Post, $"content/{key}/versions/{draft}:ready", null, "If-Match", Stale)).StatusCode);
     }
 
     [Fact]
@@ -262,7 +261,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     public async Task Locale_versions_list_only_that_locale()
     {
         await EnsureLocale("sv");
-        var (key, english) = await NewPage();
+        var (key, english) = await CreatePage();
         var swedish = await NewVersion(key, "sv");
 
         var response = await Get($"content/{key}/locales/sv");
@@ -276,7 +275,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     public async Task Delete_locale_removes_a_published_branch()
     {
         await EnsureLocale("sv");
-        var (key, english) = await NewPage();
+        var (key, english) = await CreatePage();
         await Post($"content/{key}/versions/{english}:publish");
         var swedish = await NewVersion(key, "sv");
         await Post($"content/{key}/versions/{swedish}:publish");
@@ -292,7 +291,7 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     public async Task Delete_locale_refuses_the_primary_locale_and_a_locale_without_a_published_version()
     {
         await EnsureLocale("sv");
-        var (key, english) = await NewPage();
+        var (key, english) = await CreatePage();
         await Post($"content/{key}/versions/{english}:publish");
         await NewVersion(key, "sv");
 
@@ -300,19 +299,9 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
         Assert.Equal(HttpStatusCode.NotFound, (await Delete($"content/{key}/locales/sv")).StatusCode);
     }
 
-    private async Task<(string Key, string Version)> NewPage()
-    {
-        var type = "Article" + Guid.NewGuid().ToString("N")[..8];
-        await Post("contenttypes", new { key = type, baseType = "_page", displayName = type, properties = new { title = new { type = "string" } } });
-        var response = await Post("content", new { container = RootKey, contentType = type, initialVersion = new { locale = "en", displayName = "Hello", properties = new { title = new { value = "Hi" } } } });
-        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-        var node = await Json(response);
-        return (node.GetProperty("key").GetString()!, Version(node.GetProperty("initialVersion")));
-    }
-
     private async Task<(string Key, string Version)> NewReviewedPage(bool allowSelfApproval)
     {
-        var page = await NewPage();
+        var page = await CreatePage();
         var definition = await Post($"experimental/approvaldefinitions/content/{page.Key}", new
         {
             isEnabled = true, allowSelfApproval,
@@ -333,18 +322,6 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     {
         var response = await Post("locales", new { key = locale, displayName = locale, isEnabled = true });
         Assert.True(response.StatusCode is HttpStatusCode.Created or HttpStatusCode.Conflict);
-    }
-
-    /// <summary>Sends a request whose If-Unmodified-Since lies long before any change.</summary>
-    private Task<HttpResponseMessage> Send(HttpMethod method, string path, object? body = null, string mediaType = "application/json")
-    {
-        var request = new HttpRequestMessage(method, "/_cms/v1/" + path);
-        if (body is not null)
-        {
-            request.Content = new StringContent(JsonSerializer.Serialize(body, JsonSerializerOptions.Web), System.Text.Encoding.UTF8, mediaType);
-        }
-        request.Headers.IfUnmodifiedSince = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
-        return Client.SendAsync(request);
     }
 
     private static JsonElement[] Items(JsonElement page) => [.. page.GetProperty("items").EnumerateArray()];

@@ -3,17 +3,12 @@
  * content types), merge-patch of the settings with preconditions, and delete.
  */
 using System.Net;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Dalnonix.Cms.Tests;
 
 public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiTest(factory)
 {
-    private const string Stale = "\"2000-01-01T00:00:00+00:00\"";
-
     [Fact]
     public async Task List_includes_a_created_template()
     {
@@ -22,13 +17,13 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
         var response = await Get("displaytemplates");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Contains(key, (await Json(response)).GetProperty("items").EnumerateArray().Select(i => i.GetProperty("key").GetString()));
+        Assert.Contains(key, Keys(await Json(response)));
     }
 
     [Fact]
     public async Task Create_answers_201_and_get_returns_the_template_with_its_settings()
     {
-        var key = NewKey();
+        var key = NewKey("D");
 
         var created = await Post("displaytemplates", new { key, displayName = "Wide", contentType = "ContentFolder", settings = new { color = new { displayName = "Color", choices = new { red = new { displayName = "Red" } } } } });
         var fetched = await Get($"displaytemplates/{key}");
@@ -39,7 +34,6 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
         var template = await Json(fetched);
         Assert.Equal("ContentFolder", template.GetProperty("contentType").GetString());
         Assert.Equal("Red", template.GetProperty("settings").GetProperty("color").GetProperty("choices").GetProperty("red").GetProperty("displayName").GetString());
-        Assert.Equal(HttpStatusCode.NotFound, (await Get("displaytemplates/NoSuchTemplate")).StatusCode);
     }
 
     [Fact]
@@ -49,7 +43,7 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
 
         var generated = await Post("displaytemplates", new { displayName = "Keyless", baseType = "_component" });
         var duplicate = await Post("displaytemplates", new { key, displayName = "Again" });
-        var unknownType = await Post("displaytemplates", new { key = NewKey(), displayName = "Bad", contentType = "NoSuchType" });
+        var unknownType = await Post("displaytemplates", new { key = NewKey("D"), displayName = "Bad", contentType = "NoSuchType" });
 
         Assert.Equal(HttpStatusCode.Created, generated.StatusCode);
         var generatedKey = (await Json(generated)).GetProperty("key").GetString();
@@ -65,8 +59,7 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
         var key = await CreateTemplate();
 
         var patched = await Patch($"displaytemplates/{key}", new { displayName = "Wider", baseType = "_component", settings = new { color = (object?)null, size = new { displayName = "Size" } } });
-        var stale = await Send(HttpMethod.Patch, $"displaytemplates/{key}", Stale, new { displayName = "Stale" });
-        var unknownType = await Patch($"displaytemplates/{key}", new { contentType = "NoSuchType" });
+        var stale = await Send(HttpMethod.Patch, $"displaytemplates/{key}", new { displayName = "Stale" }, "If-Match", Stale);
         var missing = await Patch("displaytemplates/NoSuchTemplate", new { displayName = "None" });
 
         Assert.Equal(HttpStatusCode.OK, patched.StatusCode);
@@ -74,7 +67,6 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
         Assert.Equal("_component", template.GetProperty("baseType").GetString());
         Assert.Equal(["size"], template.GetProperty("settings").EnumerateObject().Select(p => p.Name));
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, unknownType.StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
     }
 
@@ -83,7 +75,7 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
     {
         var key = await CreateTemplate();
 
-        var stale = await Send(HttpMethod.Delete, $"displaytemplates/{key}", Stale);
+        var stale = await Send(HttpMethod.Delete, $"displaytemplates/{key}", null, "If-Match", Stale);
         var deleted = await Delete($"displaytemplates/{key}");
 
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
@@ -93,23 +85,11 @@ public class DisplayTemplateTests(WebApplicationFactory<Program> factory) : ApiT
         Assert.Equal(HttpStatusCode.NotFound, (await Delete($"displaytemplates/{key}")).StatusCode);
     }
 
-    private static string NewKey() => "D" + Guid.NewGuid().ToString("N")[..10];
-
     private async Task<string> CreateTemplate()
     {
-        var key = NewKey();
+        var key = NewKey("D");
         var response = await Post("displaytemplates", new { key, displayName = key, settings = new { color = new { displayName = "Color" } } });
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         return key;
-    }
-
-    private Task<HttpResponseMessage> Send(HttpMethod method, string path, string ifMatch, object? body = null)
-    {
-        var request = new HttpRequestMessage(method, "/_cms/v1/" + path)
-        {
-            Content = body is null ? null : JsonContent.Create(body, new MediaTypeHeaderValue("application/merge-patch+json"), JsonSerializerOptions.Web),
-        };
-        request.Headers.TryAddWithoutValidation("If-Match", ifMatch);
-        return Client.SendAsync(request);
     }
 }

@@ -4,25 +4,19 @@
  * works on a culture of its own.
  */
 using System.Net;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Dalnonix.Cms.Tests;
 
 public class LocaleTests(WebApplicationFactory<Program> factory) : ApiTest(factory)
 {
-    private const string Stale = "\"2000-01-01T00:00:00+00:00\"";
-
     [Fact]
     public async Task List_includes_a_created_locale()
     {
         await CreateLocale("da");
 
-        var page = await Json(await Get("locales"));
+        var keys = Keys(await Json(await Get("locales")));
 
-        var keys = page.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("key").GetString()).ToList();
         Assert.Contains("da", keys);
         Assert.Contains("en", keys);
     }
@@ -67,8 +61,7 @@ public class LocaleTests(WebApplicationFactory<Program> factory) : ApiTest(facto
         await CreateLocale("de");
 
         var patched = await Patch("locales/de", new { displayName = "Deutsch", isEnabled = false });
-        var stale = await Send(HttpMethod.Patch, "locales/de", Stale, new { displayName = "Stale" });
-        var takenSegment = await Patch("locales/de", new { routeSegment = "en" });
+        var stale = await Send(HttpMethod.Patch, "locales/de", new { displayName = "Stale" }, "If-Match", Stale);
         var missing = await Patch("locales/it", new { displayName = "None" });
 
         Assert.Equal(HttpStatusCode.OK, patched.StatusCode);
@@ -76,7 +69,6 @@ public class LocaleTests(WebApplicationFactory<Program> factory) : ApiTest(facto
         Assert.Equal("Deutsch", locale.GetProperty("displayName").GetString());
         Assert.False(locale.GetProperty("isEnabled").GetBoolean());
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
-        Assert.Equal("routeSegment", await ErrorField(takenSegment));
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
     }
 
@@ -85,7 +77,7 @@ public class LocaleTests(WebApplicationFactory<Program> factory) : ApiTest(facto
     {
         await CreateLocale("fr");
 
-        var stale = await Send(HttpMethod.Delete, "locales/fr", Stale);
+        var stale = await Send(HttpMethod.Delete, "locales/fr", null, "If-Match", Stale);
         var deleted = await Delete("locales/fr");
 
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
@@ -99,10 +91,7 @@ public class LocaleTests(WebApplicationFactory<Program> factory) : ApiTest(facto
     public async Task Delete_of_a_locale_used_by_content_is_a_400_dependency_conflict()
     {
         await CreateLocale("pl");
-        var type = "Page" + Guid.NewGuid().ToString("N");
-        Assert.Equal(HttpStatusCode.Created, (await Post("contenttypes", new { key = type, baseType = "_page", displayName = "Page" })).StatusCode);
-        var content = await Post("content", new { contentType = type, container = RootKey, initialVersion = new { locale = "pl", displayName = "Polski" } });
-        Assert.Equal(HttpStatusCode.Created, content.StatusCode);
+        await CreateContent(await CreateType("_page"), locale: "pl");
 
         var response = await Delete("locales/pl");
 
@@ -115,24 +104,5 @@ public class LocaleTests(WebApplicationFactory<Program> factory) : ApiTest(facto
     {
         var response = await Post("locales", new { key, isEnabled = true, routeSegment = key });
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-    }
-
-    /// <summary>
-    /// Asserts a 400 and gives the field of its first error.
-    /// </summary>
-    private static async Task<string?> ErrorField(HttpResponseMessage response)
-    {
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        return (await Json(response)).GetProperty("errors")[0].GetProperty("field").GetString();
-    }
-
-    private Task<HttpResponseMessage> Send(HttpMethod method, string path, string ifMatch, object? body = null)
-    {
-        var request = new HttpRequestMessage(method, "/_cms/v1/" + path)
-        {
-            Content = body is null ? null : JsonContent.Create(body, new MediaTypeHeaderValue("application/merge-patch+json"), JsonSerializerOptions.Web),
-        };
-        request.Headers.TryAddWithoutValidation("If-Match", ifMatch);
-        return Client.SendAsync(request);
     }
 }

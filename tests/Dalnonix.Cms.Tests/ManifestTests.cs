@@ -2,7 +2,6 @@
  * Manifest routes over HTTP: export (section filter, read-only items, unknown sections) and import
  * (every section; the data-loss header, whose warning is a section error under a 200).
  */
-using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -22,8 +21,7 @@ public class ManifestTests(WebApplicationFactory<Program> factory) : ApiTest(fac
 
         Assert.All(["locales", "contentTypes", "propertyGroups", "displayTemplates"], s => Assert.Equal(JsonValueKind.Array, every.GetProperty(s).ValueKind));
         Assert.Equal(JsonValueKind.Null, plain.GetProperty("locales").ValueKind);
-        Assert.Equal(BadRequest, unknown.StatusCode);
-        Assert.Equal("sections", (await Json(unknown)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal("sections", await ErrorField(unknown));
         Assert.DoesNotContain("ContentFolder", Keys(plain, "contentTypes"));
         Assert.DoesNotContain("Content", Keys(plain, "propertyGroups"));
         Assert.Contains("ContentFolder", Keys(all, "contentTypes"));
@@ -33,8 +31,7 @@ public class ManifestTests(WebApplicationFactory<Program> factory) : ApiTest(fac
     [Fact]
     public async Task Import_saves_every_section_and_reports_an_outcome_for_each()
     {
-        var suffix = Guid.NewGuid().ToString("N")[..10];
-        var (group, type, template) = ("G" + suffix, "T" + suffix, "D" + suffix);
+        var (group, type, template) = (NewKey("G"), NewKey(), NewKey("D"));
 
         var result = await Json(await Post("manifest", new
         {
@@ -53,7 +50,7 @@ public class ManifestTests(WebApplicationFactory<Program> factory) : ApiTest(fac
     [Fact]
     public async Task Import_of_a_breaking_type_change_needs_the_data_loss_header()
     {
-        var type = await CreateType();
+        var type = await CreateType("_page", new { properties = new { title = new { type = "string" }, body = new { type = "string" } } });
         await Post("content", new { container = RootKey, contentType = type, initialVersion = new { locale = "en", displayName = "Item", properties = new { title = new { value = "Hi" } } } });
         var manifest = new { contentTypes = new[] { new { key = type, baseType = "_page", properties = new { body = new { type = "string" } } } } };
 
@@ -78,11 +75,4 @@ public class ManifestTests(WebApplicationFactory<Program> factory) : ApiTest(fac
 
     private static IEnumerable<string?> Sections(JsonElement result, string list) =>
         result.GetProperty(list).EnumerateArray().Select(x => x.GetProperty("section").GetString());
-
-    private async Task<string> CreateType()
-    {
-        var key = "T" + Guid.NewGuid().ToString("N")[..12];
-        await Post("contenttypes", new { key, baseType = "_page", properties = new { title = new { type = "string" }, body = new { type = "string" } } });
-        return key;
-    }
 }

@@ -4,7 +4,6 @@
  */
 using System.Net;
 using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using EPiServer.Core;
@@ -51,7 +50,7 @@ public class MediaTests(WebApplicationFactory<Program> factory) : ApiTest(factor
     [InlineData("media", "metadata", "hello.txt")] // first part is not named content
     public async Task Create_media_refuses_an_unfit_upload(string typeKind, string partName, string fileName)
     {
-        var type = typeKind == "media" ? await NewMediaType() : await NewPageType();
+        var type = typeKind == "media" ? await NewMediaType() : await CreateType("_page");
 
         var response = await Upload("content", NewMedia(type), fileName, "hello", partName);
 
@@ -65,18 +64,15 @@ public class MediaTests(WebApplicationFactory<Program> factory) : ApiTest(factor
 
         var response = await Post($"content/{key}/versions", new { displayName = "x", media = new { key = Guid.NewGuid().ToString("N") + ".txt" } });
 
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        Assert.Equal("media.key", (await Json(response)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal("media.key", await ErrorField(response));
     }
 
     [Fact]
     public async Task Media_of_content_without_a_file_is_404()
     {
-        var type = await NewPageType();
-        var page = await Json(await Post("content", new { container = RootKey, contentType = type, initialVersion = new { locale = "en", displayName = "Page" } }));
-        var version = page.GetProperty("initialVersion").GetProperty("version").GetString();
+        var (key, version) = await CreatePage();
 
-        var response = await Get($"content/{page.GetProperty("key").GetString()}/versions/{version}/media");
+        var response = await Get($"content/{key}/versions/{version}/media");
 
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
     }
@@ -84,13 +80,12 @@ public class MediaTests(WebApplicationFactory<Program> factory) : ApiTest(factor
     [Fact]
     public async Task Upload_above_the_size_limit_is_413()
     {
-        // The test server enforces no body size limit, so this host runs on Kestrel.
+        // The test server enforces no body size limit, so this host runs on Kestrel. The body is
+        // refused before it is read, so the media type need not exist there.
         using var kestrel = Factory.WithWebHostBuilder(b => b.ConfigureServices(s => s.Configure<MediaFileOptions>(o => o.FileSizeLimit = 64)));
         kestrel.UseKestrel(0);
-        var client = kestrel.CreateClient();
-        var type = await NewMediaType(client);
 
-        var response = await client.PostAsync("/_cms/v1/content", Multipart(NewMedia(type), "big.txt", new string('x', 1024), "content"));
+        var response = await kestrel.CreateClient().PostAsync("/_cms/v1/content", Multipart(NewMedia("Doc"), "big.txt", new string('x', 1024), "content"));
 
         Assert.Equal(HttpStatusCode.RequestEntityTooLarge, response.StatusCode);
     }
@@ -103,20 +98,7 @@ public class MediaTests(WebApplicationFactory<Program> factory) : ApiTest(factor
         return (version.GetProperty("key").GetString()!, version.GetProperty("version").GetString()!);
     }
 
-    private async Task<string> NewMediaType(HttpClient? client = null)
-    {
-        var type = "Doc" + Guid.NewGuid().ToString("N")[..8];
-        var response = await (client ?? Client).PostAsJsonAsync("/_cms/v1/contenttypes", new { key = type, baseType = "_media", displayName = type, mediaFileExtensions = new[] { "txt" } }, JsonSerializerOptions.Web);
-        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-        return type;
-    }
-
-    private async Task<string> NewPageType()
-    {
-        var type = "Page" + Guid.NewGuid().ToString("N")[..8];
-        await Post("contenttypes", new { key = type, baseType = "_page", displayName = type });
-        return type;
-    }
+    private Task<string> NewMediaType() => CreateType("_media", new { mediaFileExtensions = new[] { "txt" } });
 
     private static object NewMedia(string type) =>
         new { container = RootKey, contentType = type, initialVersion = new { displayName = "file" } };

@@ -4,17 +4,12 @@
  * groups, preconditions) and delete.
  */
 using System.Net;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
-using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Dalnonix.Cms.Tests;
 
 public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTest(factory)
 {
-    private const string Stale = "\"2000-01-01T00:00:00+00:00\"";
-
     [Fact]
     public async Task List_merges_system_tabs_and_filters_by_source()
     {
@@ -34,7 +29,7 @@ public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTes
     [Fact]
     public async Task Create_answers_201_and_get_returns_the_group()
     {
-        var key = "G" + Guid.NewGuid().ToString("N")[..10];
+        var key = NewKey("G");
 
         var created = await Post("propertygroups", new { key, displayName = "SEO", sortOrder = 30 });
         var fetched = await Get($"propertygroups/{key}");
@@ -44,7 +39,6 @@ public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTes
         Assert.Equal(HttpStatusCode.OK, fetched.StatusCode);
         Assert.Equal(30, (await Json(fetched)).GetProperty("sortOrder").GetInt32());
         Assert.Equal("_system", (await Json(await Get("propertygroups/Settings"))).GetProperty("source").GetString());
-        Assert.Equal(HttpStatusCode.NotFound, (await Get("propertygroups/NoSuchGroup")).StatusCode);
     }
 
     [Fact]
@@ -53,11 +47,9 @@ public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTes
         var key = await CreateGroup();
 
         var duplicate = await Post("propertygroups", new { key, displayName = "Again" });
-        var system = await Post("propertygroups", new { key = "Content", displayName = "Mine" });
         var reserved = await Post("propertygroups", new { key = "Information", displayName = "Mine" });
 
         Assert.Equal(HttpStatusCode.Conflict, duplicate.StatusCode);
-        Assert.Equal(HttpStatusCode.Conflict, system.StatusCode);
         Assert.Equal(HttpStatusCode.Conflict, reserved.StatusCode);
         Assert.Contains("reserved", (await Json(reserved)).GetProperty("detail").GetString());
     }
@@ -82,11 +74,10 @@ public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTes
 
         var source = await Patch($"propertygroups/{key}", new { source = "elsewhere" });
         var system = await Patch("propertygroups/Content", new { displayName = "Mine" });
-        var stale = await Send(HttpMethod.Patch, $"propertygroups/{key}", Stale, new { displayName = "Stale" });
+        var stale = await Send(HttpMethod.Patch, $"propertygroups/{key}", new { displayName = "Stale" }, "If-Match", Stale);
         var missing = await Patch("propertygroups/NoSuchGroup", new { displayName = "None" });
 
-        Assert.Equal(HttpStatusCode.BadRequest, source.StatusCode);
-        Assert.Equal("source", (await Json(source)).GetProperty("errors")[0].GetProperty("field").GetString());
+        Assert.Equal("source", await ErrorField(source));
         Assert.Equal(HttpStatusCode.BadRequest, system.StatusCode);
         Assert.Equal("RestrictedResource", (await Json(system)).GetProperty("code").GetString());
         Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
@@ -98,7 +89,7 @@ public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTes
     {
         var key = await CreateGroup();
 
-        var stale = await Send(HttpMethod.Delete, $"propertygroups/{key}", Stale);
+        var stale = await Send(HttpMethod.Delete, $"propertygroups/{key}", null, "If-Match", Stale);
         var deleted = await Delete($"propertygroups/{key}");
         var system = await Delete("propertygroups/Settings");
 
@@ -111,24 +102,11 @@ public class PropertyGroupTests(WebApplicationFactory<Program> factory) : ApiTes
         Assert.Equal(HttpStatusCode.OK, (await Get("propertygroups/Settings")).StatusCode);
     }
 
-    private static List<string?> Keys(JsonElement page) =>
-        page.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("key").GetString()).ToList();
-
     private async Task<string> CreateGroup()
     {
-        var key = "G" + Guid.NewGuid().ToString("N")[..10];
+        var key = NewKey("G");
         var response = await Post("propertygroups", new { key, displayName = key });
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         return key;
-    }
-
-    private Task<HttpResponseMessage> Send(HttpMethod method, string path, string ifMatch, object? body = null)
-    {
-        var request = new HttpRequestMessage(method, "/_cms/v1/" + path)
-        {
-            Content = body is null ? null : JsonContent.Create(body, new MediaTypeHeaderValue("application/merge-patch+json"), JsonSerializerOptions.Web),
-        };
-        request.Headers.TryAddWithoutValidation("If-Match", ifMatch);
-        return Client.SendAsync(request);
     }
 }

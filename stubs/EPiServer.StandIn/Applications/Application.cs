@@ -15,7 +15,7 @@ public abstract class Application
 
     public string? DisplayName { get; set; }
 
-    public string? Source { get; set; }
+    public string? Source { get; }
 
     public DateTime Created { get; set; }
 

@@ -2,8 +2,7 @@
  * Stand-in for the CMS framework: keeps applications in memory by name, ignoring case. Saving
  * stamps the application, stores its entry point without version, keeps its default flag and
  * asset folder, and refuses an empty name or a preview URL format that is neither an http(s) URL
- * nor a path. Enabling assets creates a folder
- * for the application under the global assets.
+ * nor a path. Enabling assets creates a folder for the application under the global assets.
  */
 using System.ComponentModel.DataAnnotations;
 using EPiServer.Core;
@@ -17,9 +16,6 @@ namespace EPiServer.Applications;
 
 public sealed class ApplicationRepository : IApplicationRepository
 {
-    private static readonly Guid GlobalAssetsGuid = new("e56f85d0e8334e02976a2d11fe4d598c");
-    private static readonly Guid ContentFolderTypeGuid = new("52f8d1e9-6d87-4db6-a465-41890289fb78");
-
     private readonly object _lock = new();
     private readonly Dictionary<string, Application> _applications = new(StringComparer.OrdinalIgnoreCase);
     private readonly IServiceProvider _services;
@@ -110,9 +106,8 @@ public sealed class ApplicationRepository : IApplicationRepository
         if (enable)
         {
             var contentRepository = _services.GetRequiredService<IContentRepository>();
-            var folderType = _services.GetRequiredService<IContentTypeRepository>().Load(ContentFolderTypeGuid)!;
-            var globalAssets = contentRepository.Get<IContent>(GlobalAssetsGuid, LanguageSelector.MasterLanguage());
-            var folder = contentRepository.GetDefault<IContent>(globalAssets.ContentLink, folderType.ID, null);
+            var folderType = _services.GetRequiredService<IContentTypeRepository>().Load(ContentTypeRepository.ContentFolderGuid)!;
+            var folder = contentRepository.GetDefault<IContent>(new ContentReference(ContentReference.GlobalAssetsID), folderType.ID, null);
             folder.Name = app.Name;
             assetsRoot = contentRepository.Save(folder, SaveAction.Publish).ToReferenceWithoutVersion();
         }
@@ -158,25 +153,19 @@ public sealed class ApplicationRepository : IApplicationRepository
 
     private static void SetDefault(Application application, bool isDefault)
     {
-        if (application is Website website)
-            website.IsDefault = isDefault;
-        else if (application is InProcessWebsite inProcess)
-            inProcess.IsDefault = isDefault;
+        if (application is RoutableApplication routable)
+            routable.IsDefault = isDefault;
     }
 
     private static void SetEntryPoint(Application application, ContentReference? entryPoint)
     {
-        if (application is Website website && entryPoint is not null)
-            website.EntryPoint = entryPoint;
-        else if (application is InProcessWebsite inProcess && entryPoint is not null)
-            inProcess.EntryPoint = entryPoint;
+        if (application is RoutableApplication routable && entryPoint is not null)
+            routable.EntryPoint = entryPoint;
     }
 
     private static void SetAssetsRoot(Application application, ContentReference? assetsRoot)
     {
-        if (application is Website website)
-            website.AssetsRoot = assetsRoot;
-        else if (application is InProcessWebsite inProcess)
-            inProcess.AssetsRoot = assetsRoot;
+        if (application is RoutableApplication routable)
+            routable.AssetsRoot = assetsRoot;
     }
 }

@@ -7,7 +7,6 @@
  */
 using System.Globalization;
 using System.Security.Principal;
-using EPiServer.Approvals.ContentApprovals;
 using EPiServer.Core;
 using EPiServer.Data.Entity;
 using EPiServer.DataAccess;

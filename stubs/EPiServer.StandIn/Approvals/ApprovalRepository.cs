@@ -54,7 +54,6 @@ public sealed class ApprovalRepository : IApprovalRepository
                 DefinitionID = resolved?.Definition is { IsEnabled: true } definition ? definition.ID : 0,
                 Status = ApprovalStatus.InReview,
                 StartedBy = content is IChangeTrackable { ChangedBy: { Length: > 0 } changedBy } ? changedBy : _principalAccessor.CurrentName(),
-                Started = DateTime.UtcNow,
             };
             _approvals[approval.ID] = approval;
             return approval;

@@ -8,10 +8,6 @@ namespace EPiServer.Core;
 
 public class AccessDeniedException : Exception
 {
-    public AccessDeniedException() : base("Access was denied.")
-    {
-    }
-
     public AccessDeniedException(string message) : base(message)
     {
     }

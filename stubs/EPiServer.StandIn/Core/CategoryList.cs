@@ -9,8 +9,6 @@ public class CategoryList : IEnumerable<int>
 {
     private readonly List<int> _ids;
 
-    public CategoryList() => _ids = [];
-
     public CategoryList(IEnumerable<int> ids) => _ids = [.. ids];
 
     public IEnumerator<int> GetEnumerator() => _ids.GetEnumerator();

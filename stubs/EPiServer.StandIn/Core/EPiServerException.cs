@@ -6,15 +6,7 @@ namespace EPiServer.Core;
 
 public class EPiServerException : Exception
 {
-    public EPiServerException()
-    {
-    }
-
     public EPiServerException(string message) : base(message)
-    {
-    }
-
-    public EPiServerException(string message, Exception innerException) : base(message, innerException)
     {
     }
 }

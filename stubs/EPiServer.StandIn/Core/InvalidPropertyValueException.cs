@@ -1,15 +1,10 @@
 /*
- * Stand-in for the CMS framework: thrown when a property value (or an uploaded file) is refused;
- * names the property.
+ * Stand-in for the CMS framework: the exception for a refused property value (or uploaded file),
+ * naming the property. Callers catch it; the stand-in's stores refuse nothing this way.
  */
 namespace EPiServer.Core;
 
 public class InvalidPropertyValueException : Exception
 {
-    public InvalidPropertyValueException(string propertyName, string message) : base(message)
-    {
-        PropertyName = propertyName;
-    }
-
     public string PropertyName { get; }
 }

@@ -5,14 +5,6 @@ namespace EPiServer.Core;
 
 public class PageReference : ContentReference
 {
-    public PageReference()
-    {
-    }
-
-    public PageReference(int pageID) : base(pageID)
-    {
-    }
-
     public PageReference(int pageID, int workID, string? providerName) : base(pageID, workID, providerName)
     {
     }

@@ -46,17 +46,11 @@ public class PropertyBlock : PropertyData, IPropertyBlock
         IsModified = true;
     }
 
-    public override PropertyDataType Type => PropertyDataType.Block;
-
     public override Type PropertyValueType => typeof(BlockData);
 }
 
 public class PropertyBlock<T> : PropertyBlock where T : BlockData
 {
-    public PropertyBlock()
-    {
-    }
-
     public PropertyBlock(T block) : base(block)
     {
     }

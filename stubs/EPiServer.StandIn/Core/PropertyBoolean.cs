@@ -11,7 +11,5 @@ public class PropertyBoolean : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.Boolean;
-
     public override Type PropertyValueType => typeof(bool);
 }

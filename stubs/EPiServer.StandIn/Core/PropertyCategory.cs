@@ -13,7 +13,5 @@ public class PropertyCategory : PropertyData
 
     public override bool IsNull => Category is null || !Category.Any();
 
-    public override PropertyDataType Type => PropertyDataType.Category;
-
     public override Type PropertyValueType => typeof(CategoryList);
 }

@@ -12,8 +12,6 @@ public abstract class PropertyCollection : PropertyData
     public IList ListValues => (IList?)Value ?? Array.Empty<object>();
 
     public override bool IsNull => Value is not IList { Count: > 0 };
-
-    public override PropertyDataType Type => PropertyDataType.Json;
 }
 
 public class PropertyCollection<T> : PropertyCollection

@@ -14,7 +14,5 @@ public class PropertyContentArea : PropertyData
 
     public override bool IsNull => ContentArea is null || ContentArea.Items.Count == 0;
 
-    public override PropertyDataType Type => PropertyDataType.LongString;
-
     public override Type PropertyValueType => typeof(ContentArea);
 }

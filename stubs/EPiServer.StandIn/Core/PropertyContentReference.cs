@@ -54,7 +54,5 @@ public class PropertyContentReference : PropertyData
         ContentLink = null;
     }
 
-    public override PropertyDataType Type => PropertyDataType.ContentReference;
-
     public override Type PropertyValueType => typeof(ContentReference);
 }

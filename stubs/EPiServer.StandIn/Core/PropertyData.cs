@@ -39,8 +39,6 @@ public abstract class PropertyData
 
     public int PropertyDefinitionID { get; set; }
 
-    public abstract PropertyDataType Type { get; }
-
     public abstract Type PropertyValueType { get; }
 
     public virtual void Clear() => Value = null;

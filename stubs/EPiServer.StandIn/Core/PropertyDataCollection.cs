@@ -22,8 +22,6 @@ public class PropertyDataCollection : IEnumerable<PropertyData>
         }
     }
 
-    public int Count => _properties.Count;
-
     /// <summary>The property with the name, or null.</summary>
     public PropertyData? this[string name] => Get(name);
 

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the CMS framework: the storage kind of a property type, as reported by property
- * classes and property definition types.
+ * definition types.
  */
 namespace EPiServer.Core;
 

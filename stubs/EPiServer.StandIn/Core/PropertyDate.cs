@@ -11,7 +11,5 @@ public class PropertyDate : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.Date;
-
     public override Type PropertyValueType => typeof(DateTime);
 }

@@ -11,7 +11,5 @@ public class PropertyFloatNumber : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.FloatNumber;
-
     public override Type PropertyValueType => typeof(double);
 }

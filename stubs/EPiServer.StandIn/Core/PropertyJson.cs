@@ -6,7 +6,5 @@ namespace EPiServer.Core;
 
 public abstract class PropertyJson : PropertyData
 {
-    public override PropertyDataType Type => PropertyDataType.Json;
-
     public override Type PropertyValueType => typeof(string);
 }

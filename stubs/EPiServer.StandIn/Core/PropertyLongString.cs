@@ -11,7 +11,5 @@ public class PropertyLongString : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.LongString;
-
     public override Type PropertyValueType => typeof(string);
 }

@@ -12,7 +12,5 @@ public class PropertyMultipleValue : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.String;
-
     public override Type PropertyValueType => typeof(string);
 }

@@ -11,7 +11,5 @@ public class PropertyNumber : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.Number;
-
     public override Type PropertyValueType => typeof(int);
 }

@@ -5,7 +5,5 @@ namespace EPiServer.Core;
 
 public class PropertyPageReference : PropertyContentReference
 {
-    public override PropertyDataType Type => PropertyDataType.PageReference;
-
     public override Type PropertyValueType => typeof(PageReference);
 }

@@ -11,7 +11,5 @@ public class PropertyPageType : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.PageType;
-
     public override Type PropertyValueType => typeof(int);
 }

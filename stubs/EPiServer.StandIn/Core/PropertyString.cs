@@ -11,7 +11,5 @@ public class PropertyString : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.String;
-
     public override Type PropertyValueType => typeof(string);
 }

@@ -33,10 +33,10 @@ public class ContentType
     public string? SavedBy { get; internal set; }
 
     /// <summary>The model class of a type defined in code; null for types defined through the API.</summary>
-    public Type? ModelType { get; init; }
+    public Type? ModelType { get; }
 
     /// <summary>The system that owns the type, if any (such as a content source).</summary>
-    public string? Source { get; set; }
+    public string? Source { get; }
 
     public IEnumerable<CompositionBehavior> CompositionBehaviors { get; set; } = [];
 

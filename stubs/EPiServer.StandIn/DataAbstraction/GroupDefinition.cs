@@ -5,13 +5,6 @@ namespace EPiServer.DataAbstraction;
 
 public class GroupDefinition
 {
-    public GroupDefinition(string name, string? displayName = null, int order = 0)
-    {
-        Name = name;
-        DisplayName = displayName;
-        Order = order;
-    }
-
     public string Name { get; }
 
     public string? DisplayName { get; }

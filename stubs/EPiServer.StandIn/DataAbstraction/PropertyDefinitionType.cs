@@ -20,7 +20,7 @@ public class PropertyDefinitionType
     public string? DisplayName { get; init; }
 
     /// <summary>Hidden types are no longer offered (they count as deleted).</summary>
-    public bool Hidden { get; init; }
+    public bool Hidden { get; }
 
     public DateTime? Created { get; init; }
 

@@ -5,8 +5,5 @@ namespace EPiServer.DataAbstraction;
 
 public enum VersionComponent
 {
-    None,
-    Patch,
     Minor,
-    Major,
 }

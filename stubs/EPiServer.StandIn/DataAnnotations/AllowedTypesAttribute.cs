@@ -1,7 +1,6 @@
 /*
  * Stand-in for the CMS framework: on a content model property, lists the content types the
- * property may and may not refer to. The content repository checks the types; the attribute
- * itself accepts every value.
+ * property may and may not refer to; both lists start empty.
  */
 using System.ComponentModel.DataAnnotations;
 
@@ -10,11 +9,7 @@ namespace EPiServer.DataAnnotations;
 [AttributeUsage(AttributeTargets.Property)]
 public class AllowedTypesAttribute : ValidationAttribute
 {
-    public AllowedTypesAttribute(params Type[] allowedTypes) => AllowedTypes = allowedTypes ?? [];
+    public Type[] AllowedTypes { get; } = [];
 
-    public Type[] AllowedTypes { get; set; }
-
-    public Type[] RestrictedTypes { get; set; } = [];
-
-    public override bool IsValid(object? value) => true;
+    public Type[] RestrictedTypes { get; } = [];
 }

@@ -13,7 +13,5 @@ public class PropertyGuid : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.String;
-
     public override Type PropertyValueType => typeof(Guid);
 }

@@ -15,7 +15,5 @@ public class PropertyLinkCollection : PropertyData
 
     public override bool IsNull => Links is null || !Links.Any();
 
-    public override PropertyDataType Type => PropertyDataType.LongString;
-
     public override Type PropertyValueType => typeof(LinkItemCollection);
 }

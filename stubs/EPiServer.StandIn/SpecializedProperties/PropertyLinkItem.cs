@@ -7,7 +7,5 @@ namespace EPiServer.SpecializedProperties;
 
 public class PropertyLinkItem : PropertyData
 {
-    public override PropertyDataType Type => PropertyDataType.LongString;
-
     public override Type PropertyValueType => typeof(LinkItem);
 }

@@ -13,7 +13,5 @@ public class PropertyXhtmlString : PropertyData
         set => Value = value;
     }
 
-    public override PropertyDataType Type => PropertyDataType.LongString;
-
     public override Type PropertyValueType => typeof(XhtmlString);
 }

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the CMS framework: what a content validation is for - the item, the save action
- * and whether the save makes a new version.
+ * and whether the save makes a new version. The stand-in's validators check the item alone, so
+ * the context keeps none of it.
  */
 using EPiServer.Core;
 using EPiServer.DataAccess;
@@ -11,14 +12,5 @@ public class ContentSaveValidationContext
 {
     public ContentSaveValidationContext(IContent content, SaveAction saveAction, bool createNewVersion = false)
     {
-        Content = content;
-        SaveAction = saveAction;
-        CreateNewVersion = createNewVersion;
     }
-
-    public IContent Content { get; }
-
-    public SaveAction SaveAction { get; }
-
-    public bool CreateNewVersion { get; }
 }

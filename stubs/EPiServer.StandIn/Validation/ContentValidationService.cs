@@ -89,7 +89,6 @@ public sealed class ContentValidationService : IContentValidationService
 
     private static ValidationError Error(string propertyName, string message) => new()
     {
-        Severity = ValidationErrorSeverity.Error,
         ErrorMessage = message,
         PropertyName = propertyName,
     };

@@ -5,7 +5,7 @@ namespace EPiServer.Validation;
 
 public class ValidationError
 {
-    public ValidationErrorSeverity Severity { get; set; } = ValidationErrorSeverity.Error;
+    public ValidationErrorSeverity Severity { get; } = ValidationErrorSeverity.Error;
 
     public string ErrorMessage { get; set; } = string.Empty;
 

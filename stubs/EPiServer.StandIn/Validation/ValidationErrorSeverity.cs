@@ -5,7 +5,5 @@ namespace EPiServer.Validation;
 
 public enum ValidationErrorSeverity
 {
-    Info,
-    Warning,
     Error,
 }

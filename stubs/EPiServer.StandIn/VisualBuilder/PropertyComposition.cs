@@ -1,8 +1,8 @@
 /*
  * Stand-in for the CMS framework: the hidden property in which an experience or section keeps its
  * composition tree, so the tree is cloned and saved with the content, per language. It is
- * metadata and merged, so it is never published as a property or cleared by property mapping. Copies of the tree share
- * shared (content) blocks and copy inline ones.
+ * metadata and merged, so it is never published as a property or cleared by property mapping.
+ * Copies of the tree share shared (content) blocks and copy inline ones.
  */
 using EPiServer.Core;
 using EPiServer.VisualBuilder.Compositions;
@@ -20,8 +20,6 @@ internal sealed class PropertyComposition : PropertyData
         IsMerged = true;
         IsLanguageSpecific = true;
     }
-
-    public override PropertyDataType Type => PropertyDataType.Json;
 
     public override Type PropertyValueType => typeof(CompositionNode);
 

@@ -23,7 +23,5 @@ public class ContentApproval
 
     public string? StartedBy { get; set; }
 
-    public DateTime Started { get; set; }
-
-    public IList<(string Username, int StepIndex, string Comment)> Comments { get; set; } = new List<(string, int, string)>();
+    public IList<(string Username, int StepIndex, string Comment)> Comments { get; } = new List<(string, int, string)>();
 }

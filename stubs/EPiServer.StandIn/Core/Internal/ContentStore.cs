@@ -27,11 +27,6 @@ namespace EPiServer.Core.Internal;
 
 internal sealed class ContentStore : IContentRepository
 {
-    private static readonly Guid RootPageTypeGuid = new("3fa7d9e7-877b-11d3-827c-00a024cacfcb");
-    private static readonly Guid RecycleBinTypeGuid = new("4eea90cd-4210-4115-a399-6d6915554e10");
-    private static readonly Guid ContentAssetFolderTypeGuid = new("e9ab78a3-1bbf-48ef-a8d4-1c1f98e80d91");
-    private static readonly Guid ContentFolderTypeGuid = new("52f8d1e9-6d87-4db6-a465-41890289fb78");
-
     private readonly object _lock = new();
     private readonly IServiceProvider _services;
     private readonly Dictionary<int, StoredItem> _items = [];
@@ -170,7 +165,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
+            var item = FindExisting(contentLink);
             var master = Current(item, item.MasterLanguage, false)
                 ?? throw new EPiServerException($"Content with id {contentLink} has no master language version.");
             var content = (ContentData)Materialize(item, master).CreateWritableClone();
@@ -200,7 +195,7 @@ internal sealed class ContentStore : IContentRepository
             StoredItem? item = null;
             if (!isNew)
             {
-                item = Find(content.ContentLink) ?? throw new EPiServerException($"Content with id {content.ContentLink} was not found.");
+                item = FindExisting(content.ContentLink);
             }
             else if (Find(content.ParentLink) is null)
             {
@@ -282,7 +277,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
+            var item = FindExisting(contentLink);
             CheckAccess(item, AccessLevel.Delete);
             CheckEntryPoints(item);
             foreach (var removed in Subtree(item).ToList())
@@ -303,7 +298,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
+            var item = FindExisting(contentLink);
             CheckAccess(item, AccessLevel.Delete);
             CheckEntryPoints(item);
             TrashItem(item);
@@ -314,7 +309,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
+            var item = FindExisting(contentLink);
             CheckAccess(item, access);
             if (SameLanguage(item.MasterLanguage, languageBranch))
             {
@@ -328,7 +323,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
+            var item = FindExisting(contentLink);
             var target = Find(destination) ?? throw new EPiServerException($"The destination {destination} does not exist.");
             CheckAccess(item, AccessLevel.Edit);
             CheckAccess(target, AccessLevel.Create);
@@ -362,7 +357,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(source) ?? throw new EPiServerException($"Content with id {source} was not found.");
+            var item = FindExisting(source);
             var target = Find(destination) ?? throw new EPiServerException($"The destination {destination} does not exist.");
             CheckAccess(item, requiredSourceAccess);
             CheckAccess(target, requiredDestinationAccess);
@@ -409,7 +404,7 @@ internal sealed class ContentStore : IContentRepository
     {
         lock (Enter())
         {
-            var item = Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
+            var item = FindExisting(contentLink);
             var version = Resolve(item, contentLink, null, false) ?? throw new EPiServerException($"Version {contentLink} was not found.");
             CheckAccess(item, AccessLevel.Delete, version);
             if (version == MasterVersion(item, version.Language))
@@ -477,7 +472,7 @@ internal sealed class ContentStore : IContentRepository
             var folder = _items.Values.FirstOrDefault(i => IsAssetFolderOf(i, owner));
             if (folder is null && create && CanOwnAssets(owner))
             {
-                var type = ContentTypes.Load(ContentAssetFolderTypeGuid);
+                var type = ContentTypes.Load(ContentTypeRepository.ContentAssetFolderGuid);
                 folder = AddItem(new ContentAssetFolder { ContentOwnerID = owner.Guid }, ++_lastId, Guid.NewGuid(), type?.ID ?? 0,
                     ContentReference.ContentAssetsID, owner.Guid.ToString("N"), CurrentUser);
             }
@@ -583,6 +578,9 @@ internal sealed class ContentStore : IContentRepository
 
     private StoredItem? Find(ContentReference? contentLink) =>
         contentLink is not null && !contentLink.IsExternalProvider && _items.TryGetValue(contentLink.ID, out var item) ? item : null;
+
+    private StoredItem FindExisting(ContentReference contentLink) =>
+        Find(contentLink) ?? throw new EPiServerException($"Content with id {contentLink} was not found.");
 
     /// <summary>
     /// A WorkID selects its version; otherwise the current version of the language (null: the
@@ -828,7 +826,7 @@ internal sealed class ContentStore : IContentRepository
     {
         var service = _services.GetService<IContentValidationService>();
         var error = service?.Validate(content, new ContentSaveValidationContext(content, action, createNewVersion))
-            .FirstOrDefault(e => e.Severity == ValidationErrorSeverity.Error);
+            .FirstOrDefault();
         if (error is not null)
         {
             throw new ValidationException(error.ErrorMessage);
@@ -921,9 +919,9 @@ internal sealed class ContentStore : IContentRepository
             }
             _seeded = true;
             var types = ContentTypes;
-            var folderType = types.Load(ContentFolderTypeGuid)?.ID ?? 0;
-            AddItem(new PageData(), ContentReference.RootPageID, new Guid("43f936c99b234ea397b261c538ad07c9"), types.Load(RootPageTypeGuid)?.ID ?? 0, 0, "Root", string.Empty);
-            AddItem(new PageData(), ContentReference.WasteBasketID, new Guid("2f40ba47f4fc47aea2440b909d4cf988"), types.Load(RecycleBinTypeGuid)?.ID ?? 0, ContentReference.RootPageID, "Recycle Bin", string.Empty);
+            var folderType = types.Load(ContentTypeRepository.ContentFolderGuid)?.ID ?? 0;
+            AddItem(new PageData(), ContentReference.RootPageID, new Guid("43f936c99b234ea397b261c538ad07c9"), types.Load(ContentTypeRepository.RootPageGuid)?.ID ?? 0, 0, "Root", string.Empty);
+            AddItem(new PageData(), ContentReference.WasteBasketID, new Guid("2f40ba47f4fc47aea2440b909d4cf988"), types.Load(ContentTypeRepository.RecycleBinGuid)?.ID ?? 0, ContentReference.RootPageID, "Recycle Bin", string.Empty);
             AddItem(new ContentFolder(), ContentReference.GlobalAssetsID, new Guid("e56f85d0e8334e02976a2d11fe4d598c"), folderType, ContentReference.RootPageID, "Global Assets", string.Empty);
             AddItem(new ContentFolder(), ContentReference.ContentAssetsID, new Guid("99d5752961f247c080c0f91eca6af1ac"), folderType, ContentReference.RootPageID, "Content Assets", string.Empty);
             AddItem(new ContentFolder(), ContentReference.BlueprintsID, new Guid("02b151407e694ac7a7ef838cf1908458"), folderType, ContentReference.RootPageID, "Blueprints", string.Empty);
@@ -961,39 +959,21 @@ internal sealed class ContentStore : IContentRepository
     }
 
     /// <summary>
-    /// The model class for a content type: its own model when that is a content class, else the
-    /// class of its base (pages, experiences, blocks, sections, folders and media).
+    /// The model class for a content type: the class of its base (pages, experiences, blocks,
+    /// sections, folders and media).
     /// </summary>
     private static ContentData CreateInstance(ContentType contentType)
     {
-        var model = contentType.ModelType;
-        if (model is { IsAbstract: false } && typeof(ContentData).IsAssignableFrom(model) && typeof(IContent).IsAssignableFrom(model)
-            && model.GetConstructor(Type.EmptyTypes) is not null)
-        {
-            return (ContentData)Activator.CreateInstance(model)!;
-        }
-        if (model is not null && typeof(SectionData).IsAssignableFrom(model))
-        {
-            return new SharedSectionData();
-        }
-        if (model is not null && typeof(BlockData).IsAssignableFrom(model))
-        {
-            return new SharedBlockData();
-        }
-        if (contentType.GUID == ContentAssetFolderTypeGuid)
+        if (contentType.GUID == ContentTypeRepository.ContentAssetFolderGuid)
         {
             return new ContentAssetFolder();
-        }
-        if (contentType.GUID == ContentFolderTypeGuid)
-        {
-            return new ContentFolder();
         }
 
         return contentType.Base.ToString().ToLowerInvariant() switch
         {
             "experience" => new ExperienceData(),
             "section" => new SharedSectionData(),
-            "block" or "component" => new SharedBlockData(),
+            "block" => new SharedBlockData(),
             "folder" => new ContentFolder(),
             "image" => new ImageData(),
             "video" => new VideoData(),

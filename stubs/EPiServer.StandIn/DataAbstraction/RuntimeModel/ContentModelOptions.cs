@@ -6,5 +6,5 @@ namespace EPiServer.DataAbstraction.RuntimeModel;
 
 public class ContentModelOptions
 {
-    public ICollection<Type> UnsupportedPropertyTypes { get; set; } = new HashSet<Type>();
+    public ICollection<Type> UnsupportedPropertyTypes { get; } = new HashSet<Type>();
 }

@@ -6,5 +6,5 @@ namespace EPiServer.DataAbstraction.RuntimeModel;
 
 public class ContentTypeModel
 {
-    public IEnumerable<PropertyDefinitionModel> PropertyDefinitionModels { get; init; } = [];
+    public IEnumerable<PropertyDefinitionModel> PropertyDefinitionModels { get; } = [];
 }

@@ -5,9 +5,9 @@ namespace EPiServer.DataAbstraction.RuntimeModel;
 
 public class PropertyDefinitionModel
 {
-    public string Name { get; init; } = string.Empty;
+    public string Name { get; } = string.Empty;
 
-    public AttributeList Attributes { get; init; } = new([]);
+    public AttributeList Attributes { get; } = new([]);
 
     /// <summary>The attributes declared on a model property.</summary>
     public sealed class AttributeList(IEnumerable<Attribute> attributes)

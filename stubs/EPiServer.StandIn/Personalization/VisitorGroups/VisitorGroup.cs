@@ -5,12 +5,6 @@ namespace EPiServer.Personalization.VisitorGroups;
 
 public class VisitorGroup
 {
-    public VisitorGroup(Guid id, string name)
-    {
-        Id = id;
-        Name = name;
-    }
-
     public Guid Id { get; }
 
     public string Name { get; }

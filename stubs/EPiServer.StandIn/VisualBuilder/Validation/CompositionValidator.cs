@@ -68,7 +68,6 @@ public sealed class CompositionValidator : ICompositionValidator
 
     private static ValidationError Error(string propertyName, string message) => new()
     {
-        Severity = ValidationErrorSeverity.Error,
         PropertyName = propertyName,
         ErrorMessage = message,
     };

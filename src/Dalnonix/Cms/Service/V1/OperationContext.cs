@@ -49,7 +49,8 @@ internal abstract class OperationContext
     public ICollection<ErrorDetail> Errors => _errors;
 
     /// <summary>
-    /// The errors plus the recorded problem, when it has a detail that no error carries.
+    /// The errors plus the problem recorded through this context or a nested one, when it has a
+    /// detail that no error carries.
     /// </summary>
     public IEnumerable<ErrorDetail> AllErrors
     {

@@ -2,13 +2,11 @@
  * A public access level, carried as its lowercase name ("read", "create", "edit", "publish",
  * "delete", "admin"). Any other text is kept as given so the mapper can report it.
  */
-using System.ComponentModel;
 using System.Text.Json.Serialization;
 
 namespace Dalnonix.Cms.Contracts.V1.Content;
 
 [JsonConverter(typeof(StringValueJsonConverter<AccessLevel>))]
-[TypeConverter(typeof(StringValueTypeConverter<AccessLevel>))]
 public readonly struct AccessLevel : IEquatable<AccessLevel>, IStringValue<AccessLevel>
 {
     private readonly string? _value;

@@ -2,13 +2,11 @@
  * A composition behavior of a content type, carried as its camelCase name such as
  * "sectionEnabled". Values compare without regard to case.
  */
-using System.ComponentModel;
 using System.Text.Json.Serialization;
 
 namespace Dalnonix.Cms.Contracts.V1.Content;
 
 [JsonConverter(typeof(StringValueJsonConverter<CompositionBehavior>))]
-[TypeConverter(typeof(StringValueTypeConverter<CompositionBehavior>))]
 public readonly struct CompositionBehavior : IEquatable<CompositionBehavior>, IStringValue<CompositionBehavior>
 {
     private readonly string? _value;

@@ -2,13 +2,11 @@
  * The public base type of a content type: "_" plus the lowercased base name, for example "_page"
  * or "_component". Undefined is the empty string. Values compare without regard to case.
  */
-using System.ComponentModel;
 using System.Text.Json.Serialization;
 
 namespace Dalnonix.Cms.Contracts.V1.Content;
 
 [JsonConverter(typeof(StringValueJsonConverter<ContentBaseType>))]
-[TypeConverter(typeof(StringValueTypeConverter<ContentBaseType>))]
 public readonly struct ContentBaseType : IEquatable<ContentBaseType>, IStringValue<ContentBaseType>
 {
     private readonly string? _value;

@@ -1,8 +1,8 @@
 /*
  * Converters that give the contract models their own wire shape: string-valued structs read and
- * write as JSON strings and convert from strings for model binding, and enums read and write as
- * camelCase strings. The types name these converters in attributes, so any serializer options
- * treat them the same way.
+ * write as JSON strings (and one bound from the query converts from strings for model binding),
+ * and enums read and write as camelCase strings. The types name these converters in attributes,
+ * so any serializer options treat them the same way.
  */
 using System.ComponentModel;
 using System.Globalization;

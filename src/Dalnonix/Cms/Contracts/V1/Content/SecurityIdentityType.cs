@@ -2,13 +2,11 @@
  * The kind of a security identity, carried as its lowercase name ("user", "role", "application").
  * The default value has the empty name and stands for an identity type with no public equivalent.
  */
-using System.ComponentModel;
 using System.Text.Json.Serialization;
 
 namespace Dalnonix.Cms.Contracts.V1.Content;
 
 [JsonConverter(typeof(StringValueJsonConverter<SecurityIdentityType>))]
-[TypeConverter(typeof(StringValueTypeConverter<SecurityIdentityType>))]
 public readonly struct SecurityIdentityType : IEquatable<SecurityIdentityType>, IStringValue<SecurityIdentityType>
 {
     private readonly string? _value;

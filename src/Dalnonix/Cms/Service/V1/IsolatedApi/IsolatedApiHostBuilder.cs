@@ -8,7 +8,6 @@ using System.Reflection;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
@@ -62,13 +61,10 @@ internal sealed class IsolatedApiHostBuilder(IServiceCollection hostServices) : 
     {
         var host = app.ApplicationServices;
         var services = new ServiceCollection();
-        services.AddSingleton(host.GetRequiredService<IConfiguration>());
-        services.AddSingleton(host.GetRequiredService<IWebHostEnvironment>());
-        services.AddSingleton<IHostEnvironment>(host.GetRequiredService<IWebHostEnvironment>());
+        services.AddSingleton(host.GetRequiredService<IHostEnvironment>());
         services.AddSingleton(host.GetRequiredService<ILoggerFactory>());
         services.AddSingleton(typeof(ILogger<>), typeof(Logger<>));
         services.AddSingleton(host.GetRequiredService<System.Diagnostics.DiagnosticListener>());
-        services.AddSingleton<System.Diagnostics.DiagnosticSource>(host.GetRequiredService<System.Diagnostics.DiagnosticListener>());
         services.AddSingleton(host.GetRequiredService<IOptions<AuthorizationOptions>>());
         // The host's schemes, so the API's forbid and challenge use the host's default scheme.
         services.AddSingleton(host.GetRequiredService<IOptions<AuthenticationOptions>>());

@@ -1,11 +1,10 @@
 /*
  * Applies the contract JSON conventions to serializer options: camelCase member names, member
- * names read ignoring case, enums as camelCase strings, and the default (reflection) type info
- * resolver so the options can be made read-only. Contract types with their own wire
- * shape carry their converters as attributes, so they need nothing here.
+ * names read ignoring case, and the default (reflection) type info resolver so the options can be
+ * made read-only. Contract enums and types with their own wire shape carry their converters as
+ * attributes, so they need nothing here.
  */
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
 
 namespace Dalnonix.Cms.Service.V1.Json;
@@ -17,10 +16,6 @@ public static class CoreJsonSerializerOptionsExtensions
         options.TypeInfoResolver ??= new DefaultJsonTypeInfoResolver();
         options.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
         options.PropertyNameCaseInsensitive = true;
-        if (!options.Converters.OfType<JsonStringEnumConverter>().Any())
-        {
-            options.Converters.Add(new JsonStringEnumConverter(JsonNamingPolicy.CamelCase));
-        }
         return options;
     }
 }

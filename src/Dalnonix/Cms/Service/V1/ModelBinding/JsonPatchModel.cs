@@ -45,8 +45,6 @@ public sealed class JsonPatchModel<T>
         }
     }
 
-    internal JsonObject ToJsonObject() => _patch;
-
     private static void Merge(JsonObject target, JsonObject patch)
     {
         foreach (var (name, value) in patch)

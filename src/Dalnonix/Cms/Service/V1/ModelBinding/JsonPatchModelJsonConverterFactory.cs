@@ -1,6 +1,6 @@
 /*
  * Reads a JsonPatchModel<T> body as its raw JSON object (a merge patch for a typed resource must
- * be an object) and writes it back unchanged.
+ * be an object). A patch is only ever read.
  */
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -29,6 +29,6 @@ internal sealed class JsonPatchModelJsonConverterFactory : JsonConverterFactory
         }
 
         public override void Write(Utf8JsonWriter writer, JsonPatchModel<T> value, JsonSerializerOptions options)
-            => value.ToJsonObject().WriteTo(writer, options);
+            => throw new NotSupportedException("A merge patch can only be read.");
     }
 }
