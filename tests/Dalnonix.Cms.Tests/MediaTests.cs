@@ -83,9 +83,13 @@ public class MediaTests(WebApplicationFactory<Program> factory) : ApiTest(factor
         // The test server enforces no body size limit, so this host runs on Kestrel. The body is
         // refused before it is read, so the media type need not exist there.
         using var kestrel = Factory.WithWebHostBuilder(b => b.ConfigureServices(s => s.Configure<MediaFileOptions>(o => o.FileSizeLimit = 64)));
-        kestrel.UseKestrel(0);
+        kestrel.UseKestrel(o => o.Listen(System.Net.IPAddress.Loopback, 0));
 
-        var response = await kestrel.CreateClient().PostAsync("/_cms/v1/content", Multipart(NewMedia("Doc"), "big.txt", new string('x', 1024), "content"));
+        // Expect: 100-continue lets the server refuse the body before the client sends it.
+        var client = kestrel.CreateClient();
+        client.DefaultRequestHeaders.ExpectContinue = true;
+
+        var response = await client.PostAsync("/_cms/v1/content", Multipart(NewMedia("Doc"), "big.txt", new string('x', 1024), "content"));
 
         Assert.Equal(HttpStatusCode.RequestEntityTooLarge, response.StatusCode);
     }
