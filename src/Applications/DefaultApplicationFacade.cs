@@ -205,7 +205,7 @@ internal sealed partial class DefaultApplicationFacade : IApplicationFacade, ISt
             // HasProblems.
             foreach (var error in ex.ExtractValidationErrors())
             {
-                var match = PreviewKeyPattern().Match(error.PropertyName ?? string.Empty);
+                var match = PreviewKeyPattern().Match(error.PropertyName);
                 var propertyName = match.Success
                     ? "previewUrlFormats." + _mapper.MapUrlFormatKeyToPublic(match.Groups[1].Value)
                     : error.PropertyName;

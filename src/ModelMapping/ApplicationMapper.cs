@@ -137,7 +137,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
                 // Hosts are cleared and then rebuilt, so hosts left out of the request are removed
                 // rather than kept.
                 ipApp.Hosts.Clear();
-                foreach (var host in publicApp.Hosts ?? [])
+                foreach (var host in publicApp.Hosts)
                 {
                     ipApp.Hosts.Add(MapHostToInternal(host));
                 }
@@ -150,7 +150,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
                 }
 
                 webApp.Hosts.Clear();
-                foreach (var host in publicApp.Hosts ?? [])
+                foreach (var host in publicApp.Hosts)
                 {
                     webApp.Hosts.Add(MapHostToInternal(host));
                 }

@@ -672,7 +672,7 @@ internal class ContentTypePropertyMapper
         contentTypeProperty.IsRequired = internalProperty.Required;
 
         // remap the technical tab name back to group key
-        contentTypeProperty.Group = _propertyGroupMapper.MapToPublicKey(internalProperty.Tab?.Name ?? string.Empty);
+        contentTypeProperty.Group = _propertyGroupMapper.MapToPublicKey(internalProperty.Tab.Name ?? string.Empty);
 
         // FieldOrder and SortOrder carry the same number in both directions.
         contentTypeProperty.SortOrder = internalProperty.FieldOrder;

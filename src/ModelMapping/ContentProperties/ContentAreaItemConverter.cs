@@ -60,7 +60,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties
             // or displayName causes a validation error rather than being ignored.
             if (!Contracts.V1.Content.ContentReference.IsNullOrEmpty(contentComponent.Reference))
             {
-                if (contentComponent.Properties?.Count > 0 || !string.IsNullOrEmpty(contentComponent.ContentType))
+                if (contentComponent.Properties.Count > 0 || !string.IsNullOrEmpty(contentComponent.ContentType))
                 {
                     throw new InvalidModelException("A content component with inline content using 'contentType' and 'properties' cannot also have a 'reference' assigned.", context.Key);
                 }
