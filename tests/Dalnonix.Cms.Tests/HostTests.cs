@@ -1,6 +1,6 @@
 /*
- * The API started inside the stand-in host: its lists, its OpenAPI document and its experimental
- * controllers answer under /_cms/v1.
+ * The API started inside the stand-in host: its OpenAPI document describes it as it answers under
+ * /_cms/v1, and its experimental controllers are served only with their flag.
  */
 using System.Net;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -10,32 +10,29 @@ namespace Dalnonix.Cms.Tests;
 public class HostTests(WebApplicationFactory<Program> factory) : ApiTest(factory)
 {
     [Fact]
-    public async Task Locales_list_the_stand_in_language()
-    {
-        var response = await Get("locales");
-
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        var page = await Json(response);
-        Assert.Equal("en", page.GetProperty("items")[0].GetProperty("key").GetString());
-    }
-
-    [Fact]
     public async Task OpenApi_document_lists_the_content_routes()
     {
         var response = await Get("docs/content-openapi.json");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var document = await Json(response);
-        Assert.True(document.GetProperty("paths").TryGetProperty("/Content/{key}", out _));
-    }
+        var paths = document.GetProperty("paths");
+        Assert.True(paths.TryGetProperty("/Content/{key}", out _));
 
-    [Fact]
-    public async Task Experimental_changesets_answer()
-    {
-        var response = await Get("experimental/changesets");
-
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal(0, (await Json(response)).GetProperty("totalCount").GetInt32());
+        // Its server and paths reach the API; PATCH bodies are merge patches; the header-bound
+        // preferences and preconditions are no query values.
+        var server = document.GetProperty("servers")[0].GetProperty("url").GetString();
+        Assert.Equal(HttpStatusCode.OK, (await Client.GetAsync(server + "/Locales")).StatusCode);
+        Assert.True(paths.GetProperty("/Locales/{key}").GetProperty("patch").GetProperty("requestBody")
+            .GetProperty("content").TryGetProperty("application/merge-patch+json", out _));
+        var queryValues = paths.EnumerateObject()
+            .SelectMany(path => path.Value.EnumerateObject())
+            .Where(operation => operation.Value.TryGetProperty("parameters", out _))
+            .SelectMany(operation => operation.Value.GetProperty("parameters").EnumerateArray())
+            .Where(parameter => parameter.GetProperty("in").GetString() == "query")
+            .Select(parameter => parameter.GetProperty("name").GetString());
+        Assert.DoesNotContain("prefer", queryValues);
+        Assert.DoesNotContain("preconditions", queryValues);
     }
 
     [Fact]

@@ -2,8 +2,9 @@
  * Serves the API's OpenAPI document at /_cms/v1/docs/content-openapi.json. The document is
  * generated from the API's endpoints by Microsoft.AspNetCore.OpenApi; AddOpenApiDocumentation
  * registers that generator in the API container and UseOpenApiDocumentation answers the document
- * path, titled with the given name and versioned with the assembly's version. The generator is
- * taken from the API application's own services, which support keyed services.
+ * path, titled with the given name, versioned with the assembly's version and with the request's
+ * path base, where the API is mounted, as its server. The generator is taken from the API
+ * application's own services, which support keyed services.
  */
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
@@ -35,6 +36,7 @@ public static class OpenApiDocumentationExtensions
                 var document = await provider.GetOpenApiDocumentAsync(context.RequestAborted);
                 document.Info.Title = name;
                 document.Info.Version = version;
+                document.Servers = [new OpenApiServer { Url = context.Request.PathBase.Value }];
                 var json = await document.SerializeAsJsonAsync(OpenApiSpecVersion.OpenApi3_1, context.RequestAborted);
                 context.Response.ContentType = "application/json;charset=utf-8";
                 await context.Response.WriteAsync(json, context.RequestAborted);

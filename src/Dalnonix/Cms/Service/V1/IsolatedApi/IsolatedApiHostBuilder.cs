@@ -13,6 +13,9 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Mvc.Formatters;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.AspNetCore.Mvc.ModelBinding.Metadata;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -76,6 +79,11 @@ internal sealed class IsolatedApiHostBuilder(IServiceCollection hostServices) : 
             {
                 o.Conventions.Add(new ExperimentalApiConvention(host.GetRequiredService<IConfiguration>()));
                 o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
+                // Named, so that the API description gives the merge-patch type of PATCH bodies.
+                o.InputFormatters.OfType<SystemTextJsonInputFormatter>().Single().SupportedMediaTypes.Add("application/merge-patch+json");
+                // Read from headers by their own binders, so the API description takes them for no query value.
+                o.ModelMetadataDetailsProviders.Add(new BindingSourceMetadataProvider(typeof(ResponsePreference), BindingSource.Special));
+                o.ModelMetadataDetailsProviders.Add(new BindingSourceMetadataProvider(typeof(Preconditions), BindingSource.Special));
             })
             .AddJsonOptions(o => o.JsonSerializerOptions.ConfigureForCoreModels())
             .ConfigureApiBehaviorOptions(o => o.InvalidModelStateResponseFactory = InvalidModelStateErrorProcessor.CreateProblemResult)
