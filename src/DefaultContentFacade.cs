@@ -648,7 +648,7 @@ internal partial class DefaultContentFacade : IContentFacade
         if (internalContent is IContentMedia content
             && mappedContent is IContentMedia mappedContentMedia
             && mappedContentMedia.BinaryData != null
-            && mappedContentMedia.BinaryData.ID != content.BinaryData.ID) // mapped a new media to be uploaded
+            && mappedContentMedia.BinaryData.ID != content.BinaryData?.ID) // mapped a new media to be uploaded
         {
             var blob = _blobFactory.GetBlob(mappedContentMedia.BinaryData.ID);
 

@@ -284,6 +284,7 @@ internal class EPiContentLoader
 		{
 			result = result.Where(x => !SystemContent.AllGuids.Contains(x.ContentGuid));
 		}
+		result = result.Where(x => !x.IsBlueprint());
 		result = result.Where(x => _contentAccessEvaluator.HasAccess(x, null, AccessLevel.Read));
 
 		return result;

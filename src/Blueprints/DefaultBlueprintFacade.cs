@@ -90,6 +90,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
             else if (SystemContent.Hidden.Contains(key))
             {
                 context.Problem("InvalidModel", $"The provided key '{key}' is reserved for system use.");
+                return;
             }
             if (!_modelValidator.TryValidateModel(context.Input, out var errorDetails))
             {

@@ -664,8 +664,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
 
         /// <summary>
         /// Uses the exception's Parameters type, then its message text, to tell which dependency
-        /// blocked the delete. If nothing matches, no problem is recorded, so the delete completes
-        /// without an error even though the type remains.
+        /// blocked the delete. If nothing matches, the conflict carries the exception's message.
         /// </summary>
         private static void HandleDeletionConflict(DeleteCommandContext<ContentType> context, DataAbstractionException ex)
         {
@@ -694,6 +693,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
                 context.DependencyConflict($"Unable to delete content type '{context.Key}' as content instances of this type exist.");
                 return;
             }
+            context.DependencyConflict($"Unable to delete content type '{context.Key}'. {ex.Message}");
         }
 
         /// <summary>

@@ -267,7 +267,7 @@ internal class DefaultLocalesFacade : ILocalesFacade
 
     /// <summary>
     /// Branches with an empty LanguageID are left out, and paging is done by SlicePage with the
-    /// page size, page index and the count of all listed branches.
+    /// page size, page index and the count of the branches that are left.
     /// </summary>
     public Task<IPagedEnumerable<Locale>> ListAsync(ListOptions options, CancellationToken cancellationToken = default)
     {
@@ -278,9 +278,10 @@ internal class DefaultLocalesFacade : ILocalesFacade
 
         var data = allBranches
             .Where(l => !string.IsNullOrEmpty(l.LanguageID))
-            .Select(_mapper.MapToPublic);
+            .Select(_mapper.MapToPublic)
+            .ToList();
 
-        return Task.FromResult(data.SlicePage(options.PageSize, options.PageIndex, allBranches.Count));
+        return Task.FromResult(data.SlicePage(options.PageSize, options.PageIndex, data.Count));
     }
 
     /// <summary>

@@ -109,9 +109,9 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
                 return null;
             }
 
-            // A default application must be reachable through a host, so a Hosts list with zero
-            // entries is rejected when IsDefault is set.
-            if (publicApp is not null && publicApp.IsDefault && (publicApp.Hosts is not null && publicApp.Hosts.Count == 0))
+            // A default application must be reachable through a host, so a missing Hosts list or
+            // one with zero entries is rejected when IsDefault is set.
+            if (publicApp is not null && publicApp.IsDefault && (publicApp.Hosts is null || publicApp.Hosts.Count == 0))
             {
                 context.AddModelError("Application needs at least one host to make it default.", "isDefault");
                 return null;
@@ -137,7 +137,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
                 // Hosts are cleared and then rebuilt, so hosts left out of the request are removed
                 // rather than kept.
                 ipApp.Hosts.Clear();
-                foreach (var host in publicApp.Hosts)
+                foreach (var host in publicApp.Hosts ?? [])
                 {
                     ipApp.Hosts.Add(MapHostToInternal(host));
                 }
@@ -150,7 +150,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
                 }
 
                 webApp.Hosts.Clear();
-                foreach (var host in publicApp.Hosts)
+                foreach (var host in publicApp.Hosts ?? [])
                 {
                     webApp.Hosts.Add(MapHostToInternal(host));
                 }
@@ -291,7 +291,8 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
 
         /// <summary>
         /// The base type wins over the content type id when both are set and the base maps. A key
-        /// with neither becomes "any", the same token that MapUrlFormatKeyToInternal accepts.
+        /// with neither becomes "any", the same token that MapUrlFormatKeyToInternal accepts. A
+        /// content type that no longer loads gives its id.
         /// </summary>
         internal string MapUrlFormatKeyToPublic(UrlFormatKey key)
         {
@@ -305,7 +306,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
             
             if (key.ContentTypeId.HasValue)
             {
-                return _contentTypeRepository.Load(key.ContentTypeId.Value).Name;
+                return _contentTypeRepository.Load(key.ContentTypeId.Value)?.Name ?? key.ContentTypeId.Value.ToString("N");
             }
 
             return "any";

@@ -427,15 +427,19 @@ internal sealed class ContentTypeMapper
     }
 
     /// <summary>
-    /// Resolves each contract by GUID and returns the names in stored order.
+    /// Resolves each contract by GUID and returns the names in stored order; a contract that no
+    /// longer loads is left out.
     /// </summary>
     private List<string> MapToPublicContracts(IEnumerable<ContentTypeReference> contracts)
     {
         List<string> names = new();
         foreach (ContentTypeReference item in contracts)
         {
-            ContentType type = _contentTypeRepository.Load(item.GUID);
-            names.Add(type.Name);
+            ContentType? type = _contentTypeRepository.Load(item.GUID);
+            if (type is not null)
+            {
+                names.Add(type.Name);
+            }
         }
 
         return names;
@@ -453,10 +457,10 @@ internal sealed class ContentTypeMapper
                 = context.CurrentBatch.FirstOrDefault(x => x.PublicType.Key.Equals(contract, StringComparison.OrdinalIgnoreCase))?.UpdatedInternalType
                     ?? _contentTypeRepository.Load(contract);
 
-            if (contractRef is null)
+            if (contractRef is null || SystemContentTypes.Hidden.Contains(contractRef.GUID))
             {
-                // An unknown contract is reported under "contracts" and skipped, so the other
-                // contracts are still mapped.
+                // An unknown or hidden contract is reported under "contracts" and skipped, so the
+                // other contracts are still mapped.
                 context.AddModelError($"Content type '{context.Public.Key}' references a contract named '{contract}' that could not be found", "contracts");
                 continue;
             }

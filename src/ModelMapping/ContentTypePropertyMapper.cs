@@ -521,15 +521,15 @@ internal class ContentTypePropertyMapper
         if (typeInfo.Type is PropertyDataType.Component)
         {
             var (definitionType, definitionReference) = LoadComponentDefinitionType(typeInfo.ContentType, context);
-            // Kind is Value for a single component and List for an array of them; any load error
-            // has already been recorded on the context.
-            return new(definitionType!, PropertyDefinitionKind.Value, definitionReference);
+            // Kind is Value for a single component and List for an array of them. A load error
+            // is already recorded on the context and gives default, which stops the mapping.
+            return definitionType is null ? default(InternalPropertyTypeInfo) : new(definitionType, PropertyDefinitionKind.Value, definitionReference);
         }
 
         if (typeInfo is { Type: PropertyDataType.Array, ItemType: PropertyDataType.Component })
         {
             var (definitionType, definitionReference) = LoadComponentDefinitionType(typeInfo.ItemContentType, context);
-            return new(definitionType!, PropertyDefinitionKind.List, definitionReference);
+            return definitionType is null ? default(InternalPropertyTypeInfo) : new(definitionType, PropertyDefinitionKind.List, definitionReference);
         }
 
         return null;

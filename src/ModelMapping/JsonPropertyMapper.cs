@@ -147,10 +147,10 @@ internal class JsonPropertyMapper
                         {
                             var result = await DeserializeJsonAsync(context, item, itemTypeProperty, $"{currentPath}[{index}]");
                             // A failed item is omitted, so the list can be shorter than the JSON
-                            // array and is still returned.
+                            // array and is still returned. A Json item is kept as its JSON text.
                             if (result != null) // for non nullable value types
                             {
-                                list!.Add(result);
+                                list!.Add(result is JsonElement json ? json.GetRawText() : result);
                             }
                         }
                         else

@@ -1,6 +1,7 @@
 /*
- * Application routes over HTTP: list, get, create (entry point, default flag, preview URL formats,
- * taken keys), patch (fixed type and source, assets, preconditions) and delete.
+ * Application routes over HTTP: list, get (a deleted type's preview format), create (entry point,
+ * default flag, hosts, preview URL formats, taken keys), patch (fixed type and source, assets,
+ * preconditions) and delete.
  */
 using Microsoft.AspNetCore.Mvc.Testing;
 using static System.Net.HttpStatusCode;
@@ -19,8 +20,10 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
 
         var response = await Post("applications", new { key, entryPoint, isDefault = true, hosts, previewUrlFormats });
         var again = await Post("applications", new { key, entryPoint });
+        var noHosts = await Post("applications", new { key = NewKey("app"), entryPoint, hosts = (object?)null });
 
         Assert.Equal(Created, response.StatusCode);
+        Assert.Equal(Created, noHosts.StatusCode);
         var app = await Json(response);
         Assert.True(app.GetProperty("isDefault").GetBoolean());
         Assert.Equal("https://example.com/{id}", app.GetProperty("previewUrlFormats").GetProperty("_page").GetString());
@@ -30,6 +33,7 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
     [Theory]
     [InlineData("{'key':'K'}", "entrypoint")]
     [InlineData("{'key':'K','entryPoint':'E','isDefault':true,'hosts':[]}", "isDefault")]
+    [InlineData("{'key':'K','entryPoint':'E','isDefault':true,'hosts':null}", "isDefault")]
     [InlineData("{'key':'K','entryPoint':'E','previewUrlFormats':{'nosuchtype':'/p'}}", "previewUrlFormats.nosuchtype")]
     [InlineData("{'key':'K','entryPoint':'E','previewUrlFormats':{'_page':'relative'}}", "previewUrlFormats._page")]
     public async Task Create_reports_invalid_entry_point_default_flag_and_preview_formats_on_their_field(string body, string field)
@@ -52,6 +56,21 @@ public class ApplicationTests(WebApplicationFactory<Program> factory) : ApiTest(
 
         Assert.Equal(key, found.GetProperty("key").GetString());
         Assert.Contains(key, Keys(page));
+    }
+
+    [Fact]
+    public async Task Get_shows_a_preview_format_of_a_deleted_content_type_under_its_id()
+    {
+        var type = await CreateType("_page");
+        var key = NewKey("app");
+        var previewUrlFormats = new Dictionary<string, string> { [type] = "https://example.com/{id}" };
+        Assert.Equal(Created, (await Post("applications", new { key, entryPoint = $"cms://content/{(await CreatePage()).Key}", previewUrlFormats })).StatusCode);
+        Assert.Equal(OK, (await Delete($"contenttypes/{type}")).StatusCode);
+
+        var response = await Get($"applications/{key}");
+
+        Assert.Equal(OK, response.StatusCode);
+        Assert.Matches("^[0-9a-f]{32}$", (await Json(response)).GetProperty("previewUrlFormats").EnumerateObject().Single().Name);
     }
 
     [Fact]

@@ -18,7 +18,7 @@ public class BlueprintTests(WebApplicationFactory<Program> factory) : ApiTest(fa
         var response = await Post("blueprints", new { displayName = "Hero", contentType = type, content = new { properties = new { title = new { value = "Hi" } } } });
         var key = (await Json(response)).GetProperty("key").GetString();
         var taken = await Post("blueprints", new { key, contentType = type });
-        var reserved = await Post("blueprints", new { key = "02b151407e694ac7a7ef838cf1908458", contentType = type });
+        var reserved = await Post("blueprints", new { key = "02b151407e694ac7a7ef838cf1908458", contentType = "NoSuchType" });
         var unknown = await Post("blueprints", new { contentType = "NoSuchType" });
 
         Assert.Equal(Created, response.StatusCode);

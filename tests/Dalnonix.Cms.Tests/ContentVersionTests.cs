@@ -75,6 +75,17 @@ public class ContentVersionTests(WebApplicationFactory<Program> factory) : ApiTe
     }
 
     [Fact]
+    public async Task Create_version_keeps_json_array_items_as_their_text()
+    {
+        var (key, _) = await CreateContent(await CreateType("_page", new { properties = new { data = new { type = "array", items = new { type = "json" } } } }));
+
+        var response = await Post($"content/{key}/versions", new { locale = "en", displayName = "Json", properties = new { data = new { value = new[] { new { a = 1 } } } } });
+
+        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
+        Assert.Equal("{\"a\":1}", (await Json(response)).GetProperty("properties").GetProperty("data").GetProperty("value")[0].GetString());
+    }
+
+    [Fact]
     public async Task Create_version_refuses_a_missing_base_a_deleted_item_and_an_unknown_key()
     {
         var (key, _) = await CreatePage();

@@ -46,9 +46,13 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping.ContentProperties
             // IsArrayItem travels into the per-item converters, and from there into MapToPublic
             // and the visibility filter of nested blocks.
             mappingContext = mappingContext with { IsArrayItem = true };
+            if (listValues.Count == 0)
+            {
+                return new List<object>();
+            }
 
-            // The converter is resolved once from the runtime type of the first item and then
-            // applied to every item.
+            // An empty list gives an empty list. Otherwise the converter is resolved once from the
+            // runtime type of the first item and then applied to every item.
             var valueConverter = ResolveValueConverter(listValues[0].GetType(), true, mappingContext);
             var values = listValues.OfType<object>()
                 .Select(o => valueConverter(o, mappingContext))

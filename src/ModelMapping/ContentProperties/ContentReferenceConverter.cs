@@ -155,7 +155,8 @@ internal class ContentReferenceConverter : PropertyConverter<PropertyContentRefe
 
     UnresolvedContentReference? IPropertyConverter<PropertyContentReference, UnresolvedContentReference, Contracts.V1.Content.ContentReference>.ToInternal(Contracts.V1.Content.ContentReference publicValue, PropertyMappingContext mappingContext)
     {
-        // Reuses the general ToInternal and casts its result to UnresolvedContentReference.
-        return (UnresolvedContentReference?)ToInternal(publicValue, mappingContext);
+        // Reuses the general ToInternal; a result that is not an UnresolvedContentReference, such
+        // as the reference of existing content, gives null.
+        return ToInternal(publicValue, mappingContext) as UnresolvedContentReference;
     }
 }

@@ -99,9 +99,14 @@ internal sealed class JsonStringConverter(PropertyValueConverterFactory property
 
     private JsonElement? ToJsonElement(string? jsonString, PropertyMappingContext mappingContext)
     {
+        // An unset value, stored as no string at all, publishes as null.
+        if (jsonString is null)
+        {
+            return null;
+        }
         try
         {
-            using var doc = JsonDocument.Parse(jsonString!);
+            using var doc = JsonDocument.Parse(jsonString);
             JsonElement root = doc.RootElement;
             // The element is cloned because the document is disposed when this block ends, and an
             // element of a disposed document cannot be read.
@@ -111,7 +116,7 @@ internal sealed class JsonStringConverter(PropertyValueConverterFactory property
         {
             // An empty stored value also ends here, since parsing an empty string throws
             // JsonException.
-            _logger.InvalidJsonValue(jsonString!, mappingContext.Key);
+            _logger.InvalidJsonValue(jsonString, mappingContext.Key);
             return null;
         }
     }

@@ -29,8 +29,8 @@ internal class MultipleValueConverter : PropertyConverter<PropertyMultipleValue,
     public override IList<string> ToPublic(string internalValue, PropertyMappingContext mappingContext)
     {
         // Split gives one item per comma-separated segment, so "a,b" yields two items and an empty
-        // string yields one empty item.
-        return internalValue.Split(ValueSeperator);
+        // string yields one empty item. A value never set gives an empty list.
+        return internalValue?.Split(ValueSeperator) ?? [];
     }
 
     public override bool IsValueConverter => false;

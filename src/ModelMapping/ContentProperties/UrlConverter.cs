@@ -28,6 +28,11 @@ internal class UrlConverter : PropertyConverter<PropertyUrl, EPiServer.Url, Uri>
 
     public override Uri? ToPublic(EPiServer.Url? internalProperty, PropertyMappingContext mappingContext)
     {
+        // An empty link field has no Url and publishes as null.
+        if (internalProperty is null)
+        {
+            return null;
+        }
         if (_contentLinkMapper.TryMapToExternal(internalProperty.ToString(), out var externalURI))
         {
             // RelativeOrAbsolute is used because the mapped address need not be absolute.

@@ -57,7 +57,8 @@ internal class EnumerationPropertySettingsMapper : PropertySettingsMapper
 
 	/// <summary>
 	/// Duplicate display names make ToDictionary throw, as would a null display name used as a key.
-	/// Values become their ToString text, so a choice 3 shown as Three is stored as Three to 3.
+	/// Values become their invariant-culture text, so a choice 3 shown as Three is stored as Three
+	/// to 3, and 1.5 keeps its point whatever the server's culture.
 	/// </summary>
 	private static PropertySettingsWrapper CreateEnumerationSettingsWrapper(IEnumerable<EnumerationValue> values)
 	{
@@ -65,7 +66,7 @@ internal class EnumerationPropertySettingsMapper : PropertySettingsMapper
 		{
 			PropertySettings = new MultipleOptionsListSettings
 			{
-				ListOptions = values.ToDictionary(x => x.DisplayName!, x => x.Value.ToString()!)
+				ListOptions = values.ToDictionary(x => x.DisplayName!, x => Convert.ToString(x.Value, CultureInfo.InvariantCulture)!)
 			}
 		};
 	}

@@ -76,12 +76,12 @@ internal class RichTextEditorPropertySettingsMapper : PropertySettingsMapper
             context.ProcessedSettings.Add(setting);
 
             // The value is turned into text and parsed ignoring case, so any casing of an enum
-            // member name is accepted. Enum.TryParse also accepts numeric strings, while a null
-            // value fails.
+            // member name is accepted. A numeric string passes only when it is the value of a
+            // member, and a null value fails.
             if (!Enum.TryParse<EPiServer.SpecializedProperties.PropertySettings.XhtmlStringEditorPredefinedSetting>(
                     value?.ToString(),
                     ignoreCase: true,
-                    out var preset))
+                    out var preset) || !Enum.IsDefined(preset))
             {
                 // A null value is shown as "null" in the message. For an item setting the error
                 // path reads "{context.Path}.items.editorSettings.preset". Returning here stops
