@@ -266,8 +266,8 @@ internal class DefaultLocalesFacade : ILocalesFacade
     }
 
     /// <summary>
-    /// Branches with an empty LanguageID are left out, and paging is done by SlicePage with the
-    /// page size, page index and the count of the branches that are left.
+    /// Branches with an empty LanguageID are left out, and SlicePage pages and counts the branches
+    /// that are left.
     /// </summary>
     public Task<IPagedEnumerable<Locale>> ListAsync(ListOptions options, CancellationToken cancellationToken = default)
     {
@@ -278,10 +278,9 @@ internal class DefaultLocalesFacade : ILocalesFacade
 
         var data = allBranches
             .Where(l => !string.IsNullOrEmpty(l.LanguageID))
-            .Select(_mapper.MapToPublic)
-            .ToList();
+            .Select(_mapper.MapToPublic);
 
-        return Task.FromResult(data.SlicePage(options.PageSize, options.PageIndex, data.Count));
+        return Task.FromResult(data.SlicePage(options));
     }
 
     /// <summary>
