@@ -47,7 +47,7 @@ internal sealed class ContentVersionPatchCommandContext : ContentVersionCommandC
     public bool ValidateModel()
     {
         // Case-insensitive, so 'en' to 'EN' is not a change, but null to 'en' is.
-        bool IsNotModifiable(string? current, string? original) =>
+        bool IsChanged(string? current, string? original) =>
             !StringComparer.OrdinalIgnoreCase.Equals(current, original);
 
         void AddNotModifiableError(string field)
@@ -70,13 +70,13 @@ internal sealed class ContentVersionPatchCommandContext : ContentVersionCommandC
             AddModelError("The resource key cannot be modified once created.", "key");
         }
 
-        if (IsNotModifiable(Patched.Locale, Existing?.Locale))
+        if (IsChanged(Patched.Locale, Existing?.Locale))
             AddNotModifiableError("locale");
 
-        if (IsNotModifiable(Patched.Variation, Existing?.Variation))
+        if (IsChanged(Patched.Variation, Existing?.Variation))
             AddNotModifiableError("variation");
 
-        if (IsNotModifiable(Patched.ContentType, Existing?.ContentType))
+        if (IsChanged(Patched.ContentType, Existing?.ContentType))
             AddNotModifiableError("contentType");
 
         // Status is changed using the delete/update version-status endpoints.

@@ -101,7 +101,7 @@ internal partial class DefaultContentFacade : IContentFacade
     private const string BindingDefinitionSuffix = "Binding.BindingDefinitionKey";
     private const string BindableSuffix = "IContentBindable";
     private const string BindableGuidSuffix = "IContentBindable.ContentGuid";
-    private const string BindableGuidSuffix2 = "Binding.ContentGuid";
+    private const string BindingGuidSuffix = "Binding.ContentGuid";
     private const string BindableLanguageSuffix = "Binding.Language";
 
     /// <summary>
@@ -346,11 +346,11 @@ internal partial class DefaultContentFacade : IContentFacade
             {
                 // The method doesn't return on a clash; later steps still run, so other errors are
                 // gathered along with the 409 conflict.
-                var deletedContextClashMessage = internalContent.IsDeleted
+                var conflictMessage = internalContent.IsDeleted
                     ? $"The content item with key '{key}' has been deleted and must be undeleted rather than recreated to be restored."
                     : $"A content item with the key '{key}' already exists.";
-                context.AddError(deletedContextClashMessage, field: "key", errorType: "ConflictingResource");
-                context.ProblemIfNone("ConflictingResource", deletedContextClashMessage, 409);
+                context.AddError(conflictMessage, field: "key", errorType: "ConflictingResource");
+                context.ProblemIfNone("ConflictingResource", conflictMessage, 409);
             }
         }
 
@@ -1342,8 +1342,7 @@ internal partial class DefaultContentFacade : IContentFacade
             var statuses = new List<VersionStatus>();
             foreach (var status in context.Statuses)
             {
-                var result = ContentVersionMapper.MapToInternal(status);
-                statuses.Add(result);
+                statuses.Add(ContentVersionMapper.MapToInternal(status));
             }
 
             filter.Statuses = statuses;
@@ -1399,20 +1398,20 @@ internal partial class DefaultContentFacade : IContentFacade
         {
             // An ancestor loaded as null is taken to be one the caller can't access, and the whole
             // path becomes a 403.
-            var potential = _contentLoader.GetContent(ancestorReference, true, true, true);
-            if (potential is null)
+            var ancestor = _contentLoader.GetContent(ancestorReference, true, true, true);
+            if (ancestor is null)
             {
                 context.Problem(detail: $"Unable to access content item with key '{_contentReferenceMapper.MapToPublic(ancestorReference)?.Key}'.", status: StatusCodes.Status403Forbidden);
                 return;
             }
 
             // Asset folders are left out of the path.
-            if (potential is ContentAssetFolder)
+            if (ancestor is ContentAssetFolder)
             {
                 continue;
             }
 
-            if (potential.IsDeleted)
+            if (ancestor.IsDeleted)
             {
                 // Return an empty set when any ancestor is deleted.
                 context.Empty();
@@ -1421,12 +1420,12 @@ internal partial class DefaultContentFacade : IContentFacade
 
             // Reaching a system content item ends the walk, so system roots and anything above
             // them are never part of the path.
-            if (SystemContent.AllKeys.Contains(ContentKey.FormatAsKey(potential.ContentGuid)))
+            if (SystemContent.AllKeys.Contains(ContentKey.FormatAsKey(ancestor.ContentGuid)))
             {
                 break;
             }
 
-            resultSet.Insert(0, _nodeMapper.MapToPublic(potential)!);
+            resultSet.Insert(0, _nodeMapper.MapToPublic(ancestor)!);
         }
 
         context.Result = resultSet.SlicePage(context.Options);
@@ -1493,14 +1492,14 @@ internal partial class DefaultContentFacade : IContentFacade
         }
 
         // An item without an asset folder returns an empty list, not not found.
-        var internalResult = _contentAssetHelper.GetAssetFolder(internalContent.ContentLink);
-        if (internalResult is null)
+        var assetFolder = _contentAssetHelper.GetAssetFolder(internalContent.ContentLink);
+        if (assetFolder is null)
         {
             context.Empty();
             return;
         }
 
-        var assetFolderKey = ContentKey.FormatAsKey(internalResult.ContentGuid);
+        var assetFolderKey = ContentKey.FormatAsKey(assetFolder.ContentGuid);
         // Paging and type filters are carried over so the folder listing behaves like the original
         // query.
         var assetContext = new ContentListQueryContext()
@@ -1648,7 +1647,7 @@ internal partial class DefaultContentFacade : IContentFacade
         {
             // A denial without a content link carries its own message, since there is no item to
             // name.
-            context.Problem(detail: e.Message, status: 403);
+            context.Problem(detail: e.Message, status: StatusCodes.Status403Forbidden);
         }
         catch (AccessDeniedException e)
         {
@@ -1678,8 +1677,8 @@ internal partial class DefaultContentFacade : IContentFacade
                 (internalName.Replace(BindingDefinitionSuffix, prefix + "binding.contentTypeBinding"), message),
             _ when internalName.EndsWith(BindableGuidSuffix, StringComparison.Ordinal) =>
                 (internalName.Replace(BindableGuidSuffix, prefix + "binding.source"), message),
-            _ when internalName.EndsWith(BindableGuidSuffix2, StringComparison.Ordinal) =>
-                (internalName.Replace(BindableGuidSuffix2, prefix + "binding.source"), message),
+            _ when internalName.EndsWith(BindingGuidSuffix, StringComparison.Ordinal) =>
+                (internalName.Replace(BindingGuidSuffix, prefix + "binding.source"), message),
             _ when internalName.EndsWith(BindableLanguageSuffix, StringComparison.Ordinal) =>
                 (internalName.Replace(BindableLanguageSuffix, prefix + "binding.source"), message),
             _ when internalName.EndsWith(BindableSuffix, StringComparison.Ordinal) =>

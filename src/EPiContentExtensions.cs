@@ -92,7 +92,7 @@ internal static class EPiContentExtensions
 	{
 		// Content that is not localizable counts as its own master language, so this returns true
 		// for it.
-		return content is not ILocalizable l || ((ILocale)l).Language.Equals(l.MasterLanguage);
+		return content is not ILocalizable l || l.Language.Equals(l.MasterLanguage);
 	}
 
 	public static bool IsPendingPublish(this IContent content)

@@ -49,7 +49,7 @@ namespace Dalnonix.Cms.Service.V1.Content
 
         public static SaveAction ToSaveAction(SkipValidationOption skipOption)
         {
-            var result = (SaveAction)0;
+            var result = SaveAction.None;
 
             if (skipOption.HasFlag(SkipValidationOption.Data))
                 result |= SaveAction.SkipValidation;

@@ -57,10 +57,10 @@ internal static class SystemContent
 internal static class SystemContentSources
 {
     public const string ItemContentSource = "Item";
-    public const string AssetIemContentSource = "AssetItem";
+    public const string AssetItemContentSource = "AssetItem";
     public const string ImageItemContentSource = "ImageItem";
     /// <summary>
     /// Source names are compared without regard to case, so "item" matches ItemContentSource.
     /// </summary>
-    public static readonly HashSet<string> Restricted = new(StringComparer.OrdinalIgnoreCase) { ItemContentSource, AssetIemContentSource, ImageItemContentSource };
+    public static readonly HashSet<string> Restricted = new(StringComparer.OrdinalIgnoreCase) { ItemContentSource, AssetItemContentSource, ImageItemContentSource };
 }

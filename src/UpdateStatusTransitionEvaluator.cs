@@ -15,7 +15,7 @@ using EPiServer.Security;
 
 using Dalnonix.Cms.Contracts.V1.Content;
 using ContentReference = EPiServer.Core.ContentReference;
-using McpStatus = Dalnonix.Cms.Contracts.V1.Content.VersionStatus;
+using PublicVersionStatus = Dalnonix.Cms.Contracts.V1.Content.VersionStatus;
 using ApprovalDefinition = EPiServer.Approvals.ApprovalDefinition;
 using AccessLevel = EPiServer.Security.AccessLevel;
 using System.Security.Principal;
@@ -37,7 +37,7 @@ internal class UpdateStatusTransitionEvaluator
         _contentAccessEvaluator = contentAccessEvaluator;
     }
 
-    public async Task<IReadOnlyList<AllowedStatusTransition>> GetAllowedTransitionsAsync(ContentReference contentLink, McpStatus currentStatus)
+    public async Task<IReadOnlyList<AllowedStatusTransition>> GetAllowedTransitionsAsync(ContentReference contentLink, PublicVersionStatus currentStatus)
     {
         var resolved = await GetEnabledApprovalDefinitionAsync(contentLink);
         return GetTransitions(currentStatus, resolved);
@@ -47,8 +47,8 @@ internal class UpdateStatusTransitionEvaluator
     {
         // A missing resolution and a definition with IsEnabled false both end as null, so a
         // disabled approval sequence is treated exactly like content that has none.
-        var definition = await EPiServer.Approvals.ContentApprovals.ContentApprovalDefinitionRepositoryExtensions.ResolveAsync(_approvalDefinitionRepository, contentLink);
-        return definition?.Definition is { IsEnabled: true} ? definition.Definition : null;
+        var resolveResult = await EPiServer.Approvals.ContentApprovals.ContentApprovalDefinitionRepositoryExtensions.ResolveAsync(_approvalDefinitionRepository, contentLink);
+        return resolveResult?.Definition is { IsEnabled: true} ? resolveResult.Definition : null;
     }
 
     public bool AllowedToBypassApproval(IContent content, IPrincipal principal)
@@ -63,7 +63,7 @@ internal class UpdateStatusTransitionEvaluator
     /// lowercased name is "inreview" maps to RequestApproval, and any unrecognised name maps to
     /// None, so callers must treat None as no action.
     /// </summary>
-    public SaveAction MapToSaveAction(McpStatus targetStatus)
+    public SaveAction MapToSaveAction(PublicVersionStatus targetStatus)
     {
         return targetStatus.ToString().ToLowerInvariant() switch
         {
@@ -77,7 +77,7 @@ internal class UpdateStatusTransitionEvaluator
         };
     }
 
-    private static IReadOnlyList<AllowedStatusTransition> GetTransitions(McpStatus current, ApprovalDefinition? approvalDefinition)
+    private static IReadOnlyList<AllowedStatusTransition> GetTransitions(PublicVersionStatus current, ApprovalDefinition? approvalDefinition)
     {
         // Only Draft and Rejected consult the approval definition; Ready, Scheduled and InReview
         // give the same lists with or without one. With an enabled definition, moving to Ready
@@ -89,46 +89,46 @@ internal class UpdateStatusTransitionEvaluator
         {
             "draft" when approvalDefinition is not null => 
             [
-                new(McpStatus.Ready, RequiresApproval: true, approvalDefinition.RequireCommentOnStart),
-                new(McpStatus.Published, RequiresApproval: true, RequiresComment: false),
-                new(McpStatus.Scheduled, RequiresApproval: true, RequiresComment: false),
+                new(PublicVersionStatus.Ready, RequiresApproval: true, approvalDefinition.RequireCommentOnStart),
+                new(PublicVersionStatus.Published, RequiresApproval: true, RequiresComment: false),
+                new(PublicVersionStatus.Scheduled, RequiresApproval: true, RequiresComment: false),
             ],
             "draft" =>
             [
-                new(McpStatus.Ready, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Published, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Scheduled, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Ready, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Published, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Scheduled, RequiresApproval: false, RequiresComment: false),
             ],
             "ready" =>
             [
-                new(McpStatus.Draft, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Published, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Scheduled, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Draft, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Published, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Scheduled, RequiresApproval: false, RequiresComment: false),
             ],
             "rejected" when approvalDefinition is not null =>
             [
-                new(McpStatus.Draft, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Ready, RequiresApproval: true, approvalDefinition.RequireCommentOnStart),
-                new(McpStatus.Published, RequiresApproval: true, RequiresComment: false),
-                new(McpStatus.Scheduled, RequiresApproval: true, RequiresComment: false),
+                new(PublicVersionStatus.Draft, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Ready, RequiresApproval: true, approvalDefinition.RequireCommentOnStart),
+                new(PublicVersionStatus.Published, RequiresApproval: true, RequiresComment: false),
+                new(PublicVersionStatus.Scheduled, RequiresApproval: true, RequiresComment: false),
             ],
             "rejected" =>
             [
-                new(McpStatus.Draft, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Ready, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Published, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Scheduled, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Draft, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Ready, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Published, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Scheduled, RequiresApproval: false, RequiresComment: false),
             ],
             "scheduled" =>
             [
-                new(McpStatus.Draft, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Ready, RequiresApproval: false, RequiresComment: false),
-                new(McpStatus.Published, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Draft, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Ready, RequiresApproval: false, RequiresComment: false),
+                new(PublicVersionStatus.Published, RequiresApproval: false, RequiresComment: false),
             ],
             "inreview" =>
             [
-                new(McpStatus.Published, RequiresApproval: true, RequiresComment: false),
-                new(McpStatus.Scheduled, RequiresApproval: true, RequiresComment: false),
+                new(PublicVersionStatus.Published, RequiresApproval: true, RequiresComment: false),
+                new(PublicVersionStatus.Scheduled, RequiresApproval: true, RequiresComment: false),
             ],
             _ => Array.Empty<AllowedStatusTransition>()
         };
