@@ -16,7 +16,6 @@ using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using Dalnonix.Cms.Extensions;
 using PublicModel = Dalnonix.Cms.Contracts.V1.Content;
-using PublicContent = Dalnonix.Cms.Contracts.V1.Content;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
 {
@@ -75,7 +74,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
             if (routable is not null)
             {
                 publicApp.EntryPoint = ContentReference.IsNullOrEmpty(routable.EntryPoint) 
-                    ? PublicContent.ContentReference.Empty 
+                    ? PublicModel.ContentReference.Empty 
                     : _contentReferenceMapper.MapToPublic(routable.EntryPoint);
             }
 
@@ -368,9 +367,9 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping
         /// content, with deleted content excluded; MapToInternal turns either case into a field
         /// error.
         /// </summary>
-        private ContentReference MapEntryPointToInternal(PublicContent.ContentReference entryPoint)
+        private ContentReference MapEntryPointToInternal(PublicModel.ContentReference entryPoint)
         {
-            if (PublicContent.ContentReference.IsNullOrEmpty(entryPoint))
+            if (PublicModel.ContentReference.IsNullOrEmpty(entryPoint))
             {
                 return null;
             }

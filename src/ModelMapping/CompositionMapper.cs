@@ -44,7 +44,7 @@ internal class CompositionMapper
     /// Root of every outbound path, so nested nodes are reported as e.g.
     /// "composition.nodes[0].nodes[2]".
     /// </summary>
-    private const string Composition = "composition";
+    private const string RootPath = "composition";
 
     // Node types that support Layout (section wrappers, not leaf components or dynamic structure nodes)
     private readonly HashSet<string> _layoutableNodes = new(StringComparer.OrdinalIgnoreCase)
@@ -91,7 +91,7 @@ internal class CompositionMapper
         // The root is mapped with isTopNode true, so a root section is always emitted inline with
         // its children even when it is itself content.
         if (epiComposition != null)
-            return MapToPublic(epiComposition, Composition, epiContent.Locale(), true);
+            return MapToPublic(epiComposition, RootPath, epiContent.Locale(), true);
         return null;
     }
 

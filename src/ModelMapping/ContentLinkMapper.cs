@@ -14,7 +14,7 @@ using EPiServer.Web.Routing;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Primitives;
 using Microsoft.Net.Http.Headers;
-using ContentContentReference = Dalnonix.Cms.Contracts.V1.Content.ContentReference;
+using PublicContentReference = Dalnonix.Cms.Contracts.V1.Content.ContentReference;
 using ContentKey = Dalnonix.Cms.Contracts.V1.Content.ContentKey;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
@@ -73,7 +73,7 @@ internal class ContentLinkMapper(IPermanentLinkMapper permanentLinkMapper)
         if (!url.Contains('?') && string.IsNullOrEmpty(fragment) && string.IsNullOrEmpty(map?.ContentReference.ProviderName))
         {
             // No query, no fragment and no provider name; return a simple content reference URL.
-            externalUrl = new ContentContentReference(ContentKey.FormatAsKey(contentGuid)).ToString();
+            externalUrl = new PublicContentReference(ContentKey.FormatAsKey(contentGuid)).ToString();
             return true;
         }
 
@@ -92,7 +92,7 @@ internal class ContentLinkMapper(IPermanentLinkMapper permanentLinkMapper)
         queryParameters.Remove(RoutingConstants.LanguageQueryParameter);
         queryParameters.Remove(RoutingConstants.RemainingPathParameter);
 
-        var contentReference = new ContentContentReference(ContentKey.FormatAsKey(contentGuid), locale.ToString(), string.Empty, map?.ContentReference.ProviderName ?? string.Empty);
+        var contentReference = new PublicContentReference(ContentKey.FormatAsKey(contentGuid), locale.ToString(), string.Empty, map?.ContentReference.ProviderName ?? string.Empty);
         externalUrl = contentReference.ToString();
 
         // Example: remaining path "/sub", leftover query b=2 and fragment "top" give extra
@@ -143,7 +143,7 @@ internal class ContentLinkMapper(IPermanentLinkMapper permanentLinkMapper)
 
         // All three checks must pass: the text must parse as a reference, its key must be a GUID,
         // and the whole string must be an absolute URI.
-        if (!ContentContentReference.TryParse(externalUrl, out var parsedUrl)
+        if (!PublicContentReference.TryParse(externalUrl, out var parsedUrl)
             || !Guid.TryParse(parsedUrl.Key, out var contentGuid)
             || !Uri.TryCreate(externalUrl, UriKind.Absolute, out var uri))
         {
@@ -182,7 +182,7 @@ internal class ContentLinkMapper(IPermanentLinkMapper permanentLinkMapper)
         }
 
         // And lastly check if the extra query parameter contains anything and add that to the internal URL.
-        if (!string.IsNullOrEmpty((string)extra!))
+        if (!string.IsNullOrEmpty(extra))
         {
             var extraString = extra.ToString();
             var extraFragmentStart = extraString.IndexOf('#');

@@ -10,7 +10,6 @@ using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using Dalnonix.Cms.Extensions;
 using PublicApi = Dalnonix.Cms.Contracts.V1.Content;
-using InternalApi = EPiServer.DataAbstraction;
 
 namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 

@@ -98,8 +98,7 @@ internal class ContentReferenceMapper
         if (validateAccessRights)
         {
             var content = _epiLoader.GetContentVersion(key, "", "", false, false, false, allowHiddenContent, false, false, true, AccessLevel.Read);
-            var empty = content?.ContentLink ?? EPiServer.Core.ContentReference.EmptyReference;
-            return empty;
+            return content?.ContentLink ?? EPiServer.Core.ContentReference.EmptyReference;
         }
 
         // Without access checks, hidden system keys are refused unless the caller allows hidden
@@ -128,8 +127,7 @@ internal class ContentReferenceMapper
         // Resolves a specific version at read access level; hidden content is not allowed on this
         // path.
         var content = _epiLoader.GetContentVersion(key, version, "", false, false, false, false, false, false, true, AccessLevel.Read);
-        var empty = content?.ContentLink ?? EPiServer.Core.ContentReference.EmptyReference;
-        return empty;
+        return content?.ContentLink ?? EPiServer.Core.ContentReference.EmptyReference;
     }
 
     public EPiServer.Core.ContentReference MapToInternal(Dalnonix.Cms.Contracts.V1.Content.ContentReference contentReference)

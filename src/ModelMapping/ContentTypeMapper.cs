@@ -22,7 +22,7 @@ using System.Reflection;
 using System.Text.Json;
 using CompositionBehavior = Dalnonix.Cms.Contracts.V1.Content.CompositionBehavior;
 using ContentType = EPiServer.DataAbstraction.ContentType;
-using ContentTypeModel = Dalnonix.Cms.Contracts.V1.Content;
+using PublicModel = Dalnonix.Cms.Contracts.V1.Content;
 using AccessLevel = EPiServer.Security.AccessLevel;
 using AccessControlEntry = EPiServer.Security.AccessControlEntry;
 
@@ -90,13 +90,13 @@ internal sealed class ContentTypeMapper
         return internalType.ID;
     }
 
-    public ContentTypeModel.ContentType MapToPublic(ContentType internalType)
+    public PublicModel.ContentType MapToPublic(ContentType internalType)
     {
         // The availability setting is read once and used both for LastModified and for
         // MayContainTypes.
         AvailableSetting? availableSetting = _availabilityService.GetSetting(internalType.Name);
         DateTimeOffset lastModified = CalculateLastModified(internalType, availableSetting);
-        ContentTypeModel.ContentType result = new()
+        PublicModel.ContentType result = new()
         {
             Key = internalType.Name,
             BaseType = _contentBaseTypeMapper.MapToPublic(internalType.Base)
@@ -117,19 +117,19 @@ internal sealed class ContentTypeMapper
 
         // GetCanonical throws when a stored behavior has no canonical name, so one unsupported
         // behavior fails the whole read.
-        result.CompositionBehaviors = [.. internalType.CompositionBehaviors.Select(c => MapCompositionLocationToPublic(c))];
+        result.CompositionBehaviors = [.. internalType.CompositionBehaviors.Select(c => MapCompositionBehaviorToPublic(c))];
         result.Contracts = MapToPublicContracts(internalType.Contracts);
         result.IsContract = internalType.IsContract;
         result.AccessRights = MapAclToPublic(internalType.ACL);
         // Only types whose source is "_server" pass their model class to the property mapper;
         // others pass null. A null result from the mapper leaves that property out of the public
         // map.
-        bool system = result.Source == "_server";
+        bool isServerModel = result.Source == "_server";
         foreach (PropertyDefinition prototype in internalType.PropertyDefinitions)
         {
-            ContentTypeProperty? @public = _propertyMapper.MapToPublic(prototype, system ? internalType.ModelType : null);
-            if (@public is not null)
-                result.Properties.Add(prototype.Name, @public);
+            ContentTypeProperty? publicProperty = _propertyMapper.MapToPublic(prototype, isServerModel ? internalType.ModelType : null);
+            if (publicProperty is not null)
+                result.Properties.Add(prototype.Name, publicProperty);
         }
 
         return result;
@@ -228,7 +228,7 @@ internal sealed class ContentTypeMapper
         context.Internal.Description = context.Public.Description.EmptyToNull();
         context.Internal.SortOrder = context.Public.SortOrder;
         context.Internal.SupportedMediaExtensions = context.Public.MediaFileExtensions.ToArray();
-        context.Internal.CompositionBehaviors = MapCompositionLocationToInternal(context);
+        context.Internal.CompositionBehaviors = MapCompositionBehaviorsToInternal(context);
         context.Internal.Contracts = MapToInternalContracts(context);
         context.Internal.IsContract = context.Public.IsContract;
         // IsAvailable is always set to the inverse of IsContract.
@@ -396,7 +396,7 @@ internal sealed class ContentTypeMapper
             : result;
     }
 
-    private CompositionBehavior MapCompositionLocationToPublic(EPiServer.DataAbstraction.CompositionBehavior c)
+    private CompositionBehavior MapCompositionBehaviorToPublic(EPiServer.DataAbstraction.CompositionBehavior c)
     {
         string canonical = _compositionBehaviorProvider.GetCanonical(c.ToString()) ?? throw new InvalidOperationException($"Internal composition behavior '{c}' is not supported in API.");
         // The canonical name goes through the camel-case naming policy, so "AbcDef" becomes
@@ -408,7 +408,7 @@ internal sealed class ContentTypeMapper
     /// Unsupported public behaviors are reported under "compositionBehaviors" and skipped, so the
     /// result can be shorter than the input.
     /// </summary>
-    private List<EPiServer.DataAbstraction.CompositionBehavior> MapCompositionLocationToInternal(ContentTypeMappingContext context)
+    private List<EPiServer.DataAbstraction.CompositionBehavior> MapCompositionBehaviorsToInternal(ContentTypeMappingContext context)
     {
         List<EPiServer.DataAbstraction.CompositionBehavior> result = new();
         foreach (CompositionBehavior c in context.Public.CompositionBehaviors)

@@ -8,9 +8,9 @@ namespace Dalnonix.Cms.Service.V1.Content.ModelMapping;
 using EPiServer.DataAbstraction;
 using EPiServer.Security;
 using System.Collections.Generic;
-using PC = Dalnonix.Cms.Contracts.V1.Content;
+using PublicModels = Dalnonix.Cms.Contracts.V1.Content;
 
-internal sealed class ContentTypeMappingContext : MappingContext<PC.ContentType, ContentType>
+internal sealed class ContentTypeMappingContext : MappingContext<PublicModels.ContentType, ContentType>
 {
     public AvailableSetting? InternalAvailability { get; set; }
 

@@ -550,11 +550,11 @@ internal class ContentTypePropertyMapper
             // other names are compared case-insensitively against each definition type's Name,
             // first match wins. E.g. String with format 'shortString' yields PropertyString
             // instead of PropertyLongString.
-            var typeById = LoadPropertyDefinitionTypeByName(format);
+            var typeByName = LoadPropertyDefinitionTypeByName(format);
 
-            if (null != typeById)
+            if (null != typeByName)
             {
-                return typeById;
+                return typeByName;
             }
         }
 

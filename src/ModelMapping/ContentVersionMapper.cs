@@ -72,7 +72,7 @@ internal sealed class ContentVersionMapper
     /// <param name="AllowNewLocale">Allow setting a locale that does not already exist. Used when create locale on existing content.</param>
     /// <param name="Patch">True if the output of the mapping should compare the values compared to existing and only changes should be applied. Saving PropertyData is not allowed for this mode (only allowed when used in Blocks).</param>
     /// <param name="AllowSystemContainer">Allow using a system container.</param>
-    public record struct MappingContext(bool SkipValidation, IContent? InternalContent = default, bool AllowNewLocale = false, bool Patch = false, bool AllowSystemContainer = false);
+    public record struct MappingOptions(bool SkipValidation, IContent? InternalContent = default, bool AllowNewLocale = false, bool Patch = false, bool AllowSystemContainer = false);
 
     public async Task<bool> MapToInternalAsync(ContentVersionMappingContext context)
     {
@@ -278,9 +278,9 @@ internal sealed class ContentVersionMapper
             LastModifiedBy = internalContentAsChangeTrackable?.ChangedBy ?? string.Empty,
             RouteSegment = internalContent.RouteSegment(),
             SimpleRoute = internalContent is PageData page ? FormatSimpleRoute(page.ExternalURL) : string.Empty,
-            Binding = (internalContent as IContentBindable) is IContentBindable bindable ? contentBindingMapper.ToPublic(bindable.Binding) : null,
+            Binding = internalContent is IContentBindable bindable ? contentBindingMapper.ToPublic(bindable.Binding) : null,
             Composition = compositionMapper.MapToPublic(internalContent),
-            Media = (internalContent as IContentMedia is IContentMedia media && media?.BinaryData?.ID != null) ? new MediaData { Key = media.BinaryData.ID.Segments[^1] } : null,
+            Media = (internalContent is IContentMedia media && media?.BinaryData?.ID != null) ? new MediaData { Key = media.BinaryData.ID.Segments[^1] } : null,
         };
 
         // Only properties that pass ShouldBePublic are exported. Each value is mapped using the

@@ -354,15 +354,15 @@ internal static class JsonExtensions
     /// <summary>
     /// An infinite value adds an error but is still returned to the caller.
     /// </summary>
-    public static double GetAndValidateDouble(this ref JsonElement element, OperationContext context, string currentProperty)
+    public static double GetAndValidateDouble(this ref JsonElement element, OperationContext context, string currentPath)
     {
         var value = element.GetDouble();
 
-        if (Double.IsInfinity(value)) context.AddModelError("value is out of range for a float value.", currentProperty);
+        if (Double.IsInfinity(value)) context.AddModelError("value is out of range for a float value.", currentPath);
 
         return value;
     }
-    public static Uri? GetAndValidateUrl(this ref JsonElement element, OperationContext context, string currentProperty)
+    public static Uri? GetAndValidateUrl(this ref JsonElement element, OperationContext context, string currentPath)
     {
         string? value = element.GetString();
         if (string.IsNullOrEmpty(value)) return null; // null or empty is considered as "no url"
@@ -373,7 +373,7 @@ internal static class JsonExtensions
             return uri;
         }
 
-        context.AddModelError("value is not a valid URI.", currentProperty);
+        context.AddModelError("value is not a valid URI.", currentPath);
         return null;
     }
 }
