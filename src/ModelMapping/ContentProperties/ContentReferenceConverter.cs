@@ -76,10 +76,9 @@ internal class ContentReferenceConverter : PropertyConverter<PropertyContentRefe
         return publicValue;
     }
 
-    public override Contracts.V1.Content.ContentReference ToPublic(ContentReference internalProperty, PropertyMappingContext mappingContext)
+    public override Contracts.V1.Content.ContentReference ToPublic(ContentReference contentLink, PropertyMappingContext mappingContext)
     {
-        var contentLink = internalProperty;
-        // The GUID comes from the property being mapped rather than from internalProperty, and it
+        // The GUID comes from the property being mapped rather than from contentLink, and it
         // is only read when that property is a PropertyContentReference.
         Guid? contentGuid = mappingContext.CurrentProperty is PropertyContentReference p ? p.GuidValue : null;
 

@@ -44,14 +44,14 @@ internal sealed class JsonListConverter : PropertyConverter<PropertyList, object
         }
     }
 
-    public override object? ToInternal(object? list, PropertyMappingContext context)
+    public override object? ToInternal(object? publicValue, PropertyMappingContext context)
     {
         // CurrentProperty must be set on the context, because the route depends on its value type.
         if (IsSupportedList(context.CurrentProperty!.PropertyValueType))
         {
-            return _collectionListConverter.ToInternal(CastAndValidate<IList>(context, list), context);
+            return _collectionListConverter.ToInternal(CastAndValidate<IList>(context, publicValue), context);
         }
-        return _jsonConverter.ToInternal(CastAndValidate<JsonElement>(context, list), context);
+        return _jsonConverter.ToInternal(CastAndValidate<JsonElement>(context, publicValue), context);
     }
 
     public override object? ToPublic(object? internalValue, PropertyMappingContext context)

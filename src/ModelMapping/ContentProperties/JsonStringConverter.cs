@@ -107,10 +107,9 @@ internal sealed class JsonStringConverter(PropertyValueConverterFactory property
         try
         {
             using var doc = JsonDocument.Parse(jsonString);
-            JsonElement root = doc.RootElement;
             // The element is cloned because the document is disposed when this block ends, and an
             // element of a disposed document cannot be read.
-            return root.Clone();
+            return doc.RootElement.Clone();
         }
         catch (JsonException)
         {

@@ -26,8 +26,8 @@ internal class PropertyConverterResolver
             Type[] interfaces = converter.GetType().GetInterfaces().Where(t => t.Name.Equals(typeof(IPropertyConverter<,,>).Name, StringComparison.Ordinal)).ToArray();
             foreach (Type typeDefinition in interfaces)
             {
-                Type[] grenericArgs = typeDefinition.GetGenericArguments();
-                _propertyDataConverters.Add(new TypeToConverter(grenericArgs[0], grenericArgs[1], converter));
+                Type[] genericArgs = typeDefinition.GetGenericArguments();
+                _propertyDataConverters.Add(new TypeToConverter(genericArgs[0], genericArgs[1], converter));
             }
         }
     }
@@ -37,7 +37,7 @@ internal class PropertyConverterResolver
     /// exactly qualify. A miss caches null for that type.
     /// </summary>
     public IPropertyConverter? ResolveValueConverter(Type valueType) => _resolvedPropertyValueConverters.GetOrAdd(valueType, static (t, propData) =>
-        propData.Where(x => x.Converter.IsValueConverter && x.PropertValueType == t).OrderBy(x => TypeDistanceCalculator.GetDistance(x.PropertValueType, t))
+        propData.Where(x => x.Converter.IsValueConverter && x.PropertyValueType == t).OrderBy(x => TypeDistanceCalculator.GetDistance(x.PropertyValueType, t))
         .Select(x => x.Converter).FirstOrDefault(), _propertyDataConverters);
 
     /// <summary>
@@ -65,5 +65,5 @@ internal class PropertyConverterResolver
         .Select(x => x.Converter).First();
     }, _propertyDataConverters);
 
-    private record struct TypeToConverter(Type PropertyDataType, Type PropertValueType, IPropertyConverter Converter);
+    private record struct TypeToConverter(Type PropertyDataType, Type PropertyValueType, IPropertyConverter Converter);
 }

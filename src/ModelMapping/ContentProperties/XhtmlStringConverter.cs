@@ -30,7 +30,7 @@ internal class XhtmlStringConverter : PropertyConverter<PropertyXhtmlString, Xht
 
     public override XhtmlString? ToInternal(RichText publicValue, PropertyMappingContext mappingContext)
     {
-        using var StringWriter = new StringWriter();
+        using var writer = new StringWriter();
         // A null Html value is parsed as an empty string, which gives an empty XhtmlString.
         var htmlStreamReader = new HtmlStreamReader(publicValue.Html ?? string.Empty);
         foreach (var fragment in htmlStreamReader)
@@ -51,9 +51,9 @@ internal class XhtmlStringConverter : PropertyConverter<PropertyXhtmlString, Xht
             }
             // Every fragment, changed or not, is written back in its original order, so markup the
             // mapper does not recognize is kept verbatim.
-            fragment.ToWriter(StringWriter);
+            fragment.ToWriter(writer);
         }
-        return new XhtmlString(StringWriter.ToString());
+        return new XhtmlString(writer.ToString());
     }
 
     public override RichText? ToPublic(XhtmlString internalProperty, PropertyMappingContext mappingContext)

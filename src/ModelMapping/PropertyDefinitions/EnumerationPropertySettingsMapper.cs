@@ -71,7 +71,7 @@ internal class EnumerationPropertySettingsMapper : PropertySettingsMapper
 		};
 	}
 
-	private static void MapToPublicEnumerationSetting(ContentTypeProperty contentTypeProperty, MultipleOptionsListSettings enumWrapper)
+	private static void MapToPublicEnumerationSetting(ContentTypeProperty contentTypeProperty, MultipleOptionsListSettings listSettings)
 	{
 		// An array whose item type is not string, integer or float falls through to the checks
 		// below, which never match the Array type, so its choices stay unset.
@@ -79,35 +79,35 @@ internal class EnumerationPropertySettingsMapper : PropertySettingsMapper
 		{
 			if (contentTypeProperty.Items.Type == PropertyDataType.String)
 			{
-				contentTypeProperty.Items.Enum = enumWrapper.ListOptions.Select(x => new EnumerationValue(x.Value, x.Key)).ToList();
+				contentTypeProperty.Items.Enum = listSettings.ListOptions.Select(x => new EnumerationValue(x.Value, x.Key)).ToList();
 				return;
 			}
-			// enumWrapper.ListOptions should be of string dataType => we can only convert the string to int or double
+			// listSettings.ListOptions should be of string dataType => we can only convert the string to int or double
 			if (contentTypeProperty.Items.Type == PropertyDataType.Integer)
 			{
-				contentTypeProperty.Items.Enum = ParseIntegerSettings(enumWrapper.ListOptions).ToList();
+				contentTypeProperty.Items.Enum = ParseIntegerSettings(listSettings.ListOptions).ToList();
 				return;
 			}
 			if (contentTypeProperty.Items.Type == PropertyDataType.Float)
 			{
-				contentTypeProperty.Items.Enum = ParseFloatSettings(enumWrapper.ListOptions).ToList();
+				contentTypeProperty.Items.Enum = ParseFloatSettings(listSettings.ListOptions).ToList();
 				return;
 			}
 		}
 		if (contentTypeProperty.Type == PropertyDataType.String)
 		{
-			contentTypeProperty.Enum = enumWrapper.ListOptions.Select(x => new EnumerationValue(x.Value, x.Key)).ToList();
+			contentTypeProperty.Enum = listSettings.ListOptions.Select(x => new EnumerationValue(x.Value, x.Key)).ToList();
 			return;
 		}
-		// enumWrapper.ListOptions should be of string dataType => we can only convert the string to int or double
+		// listSettings.ListOptions should be of string dataType => we can only convert the string to int or double
 		if (contentTypeProperty.Type == PropertyDataType.Integer)
 		{
-			contentTypeProperty.Enum = ParseIntegerSettings(enumWrapper.ListOptions).ToList();
+			contentTypeProperty.Enum = ParseIntegerSettings(listSettings.ListOptions).ToList();
 			return;
 		}
 		if (contentTypeProperty.Type == PropertyDataType.Float)
 		{
-			contentTypeProperty.Enum = ParseFloatSettings(enumWrapper.ListOptions).ToList();
+			contentTypeProperty.Enum = ParseFloatSettings(listSettings.ListOptions).ToList();
 			return;
 		}
 	}
