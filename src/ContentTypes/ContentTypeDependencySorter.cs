@@ -53,7 +53,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
 
                 if (count == unresolved.Count) // Didn't find a dependency to solve in the last round. Abort because the rest of the list is either broken or has a circular dependency.
                 {
-                    ReportErrors(ResolveMissingTypes(allTypes, unresolved), ResolveCirularTypes(unresolved), context);
+                    ReportErrors(ResolveMissingTypes(allTypes, unresolved), ResolveCircularTypes(unresolved), context);
                     return;
                 }
 
@@ -111,13 +111,13 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
             {
                 // A reference counts as missing only when its key is absent from the input list;
                 // references to existing types were already removed before sorting.
-                var brokenContracts = type.Dependencies.Where(x => !allTypes.Contains(x)).OrderBy(x => x).ToList();
-                if (brokenContracts.Count > 0)
-                    yield return new ContentTypeDependency(type.ContentType, brokenContracts);
+                var brokenDependencies = type.Dependencies.Where(x => !allTypes.Contains(x)).OrderBy(x => x).ToList();
+                if (brokenDependencies.Count > 0)
+                    yield return new ContentTypeDependency(type.ContentType, brokenDependencies);
             }
         }
 
-        private static IEnumerable<ContentTypeDependency> ResolveCirularTypes(IEnumerable<ContentTypeDependency> unresolvedTypes)
+        private static IEnumerable<ContentTypeDependency> ResolveCircularTypes(IEnumerable<ContentTypeDependency> unresolvedTypes)
         {
             var unresolvedNames = unresolvedTypes.Select(x => x.Key).ToHashSet(StringComparer.OrdinalIgnoreCase);
 
@@ -125,9 +125,9 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
             {
                 // Any reference to another still-unplaced type is reported here, so a type held
                 // back only by a type with a missing reference also shows up in this list.
-                var brokenContracts = type.Dependencies.Where(x => unresolvedNames.Contains(x)).OrderBy(x => x).ToList();
-                if (brokenContracts.Count > 0)
-                    yield return new ContentTypeDependency(type.ContentType, brokenContracts);
+                var brokenDependencies = type.Dependencies.Where(x => unresolvedNames.Contains(x)).OrderBy(x => x).ToList();
+                if (brokenDependencies.Count > 0)
+                    yield return new ContentTypeDependency(type.ContentType, brokenDependencies);
             }
         }
 

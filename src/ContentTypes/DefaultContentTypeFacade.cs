@@ -46,7 +46,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
         private readonly IPrincipalAccessor _principalAccessor;
         private readonly ContextCache _contextCache;
         private readonly EPiServer.Core.PropertySettings.IPropertySettingsRepository _propertySettingsRepository;
-        private readonly IPropertyValidationSettingsValidator _propertySettingsValidator;
+        private readonly IPropertyValidationSettingsValidator _propertyValidationSettingsValidator;
 
         /// <summary>
         /// Used with the base resolver to find the CLR model for a base type, whose system-marked
@@ -82,7 +82,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
             IPrincipalAccessor principalAccessor,
             ContextCache contextCache,
             EPiServer.Core.PropertySettings.IPropertySettingsRepository propertySettingsRepository,
-            IPropertyValidationSettingsValidator propertySettingsValidator,
+            IPropertyValidationSettingsValidator propertyValidationSettingsValidator,
             IContentTypeModelRepository contentTypeModelRepository,
             IContentTypeBaseResolver contentTypeBaseResolver)
         {
@@ -96,7 +96,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
             _principalAccessor = principalAccessor ?? throw new ArgumentNullException(nameof(principalAccessor));
             _contextCache = contextCache ?? throw new ArgumentNullException(nameof(contextCache));
             _propertySettingsRepository = propertySettingsRepository ?? throw new ArgumentNullException(nameof(propertySettingsRepository));
-            _propertySettingsValidator = propertySettingsValidator;
+            _propertyValidationSettingsValidator = propertyValidationSettingsValidator;
             _contentTypeModelRepository = contentTypeModelRepository;
             _contentTypeBaseResolver = contentTypeBaseResolver;
         }
@@ -144,7 +144,7 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
             return Task.FromResult(contentTypes
                 .Select(x => new ContentTypeEntry(EPiContentType: x))
                 .ToList()
-                .SlicePage((ListOptions)options)
+                .SlicePage(options)
                 .Select(c => c.PublicContentType
                              ?? _contentTypeMapper.MapToPublic(c.EPiContentType!)));
         }
@@ -554,15 +554,14 @@ namespace Dalnonix.Cms.Service.V1.Content.ContentTypes
                     try
                     {
                         // 1. Get the validContentTypesKeys both from database and in the batch
-                        var list = _epiRepository.List();
                         // Valid type keys come from the repository names plus the keys in the
                         // current batch, so a property may name a type created in the same import.
-                        var contentTypeKeys = list.Select(c => c.Name); // List all content type keys in repository (database)
+                        var contentTypeKeys = _epiRepository.List().Select(c => c.Name); // List all content type keys in repository (database)
                         var contentTypeKeysInBatch = context.CurrentBatch?.Select(x => x.PublicType.Key) ?? [];  // List all content type keys in current batch to be saved
                         var validContentTypeKeys = contentTypeKeys.Concat(contentTypeKeysInBatch).Distinct().ToList();
                         // 2. Add current type keys and key in current batch to the validContentTypeKeys collection
                         // 3. Pass as argument to the Validate method
-                        validationContext.Internal.ForEach(s => _propertySettingsValidator.Validate(propertyDefinition, s, new PropertyValidationSettingsValidatorOptions { ValidContentTypes = validContentTypeKeys }));                        
+                        validationContext.Internal.ForEach(s => _propertyValidationSettingsValidator.Validate(propertyDefinition, s, new PropertyValidationSettingsValidatorOptions { ValidContentTypes = validContentTypeKeys }));                        
                     }
                     catch (AllowedTypesValidationSettingsException e)
                     {

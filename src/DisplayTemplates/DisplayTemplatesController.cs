@@ -11,11 +11,11 @@ namespace Dalnonix.Cms.Service.V1.Content.DisplayTemplates;
 
 internal class DisplayTemplatesController : StandardCrudController<DisplayTemplate>
 {
-    IDisplayTemplateFacade rw;
+    private readonly IDisplayTemplateFacade _facade;
 
     public DisplayTemplatesController(IDisplayTemplateFacade facade) : base(facade)
     {
-        rw = facade;
+        _facade = facade;
     }
 
     [HttpGet, Produces<Page<DisplayTemplate>>]
@@ -23,7 +23,7 @@ internal class DisplayTemplatesController : StandardCrudController<DisplayTempla
         [FromQuery] ListOptions options,
         CancellationToken cancellationToken)
     {
-        var result = await rw.ListAsync(options, cancellationToken);
+        var result = await _facade.ListAsync(options, cancellationToken);
         return Ok(result);
     }
 }

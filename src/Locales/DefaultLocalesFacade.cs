@@ -70,11 +70,11 @@ internal class DefaultLocalesFacade : ILocalesFacade
             return;
         }
 
-        // 3. Mapping
+        // Mapping
         var languageBranch = new LanguageBranch(locale);
         _mapper.MapToInternal(context, context.Input, languageBranch);
 
-        // 4. Save & handle internal constraint exceptions
+        // Save & handle internal constraint exceptions
         if (!SaveInternal(context, languageBranch))
         {
             return;
@@ -183,11 +183,11 @@ internal class DefaultLocalesFacade : ILocalesFacade
             return;
         }
 
-        // 2. Clone and map the changes over the target
+        // Clone and map the changes over the target
         var writable = lb.CreateWritableClone();
         _mapper.MapToInternal(context, context.Patched, writable);
 
-        // 3. Persist with conflict trapping
+        // Persist with conflict trapping
         if (!SaveInternal(context, writable))
         {
             return;

@@ -48,10 +48,10 @@ internal sealed class DefaultPropertyFormatFacade : IPropertyFormatFacade
 
         // The first case-insensitive match wins, so two types whose names differ only by case
         // resolve to whichever the repository lists first.
-        PropertyDefinitionType? founded = ListPropertyDefinitionTypes(allowDeleted)
+        PropertyDefinitionType? propertyDefinitionType = ListPropertyDefinitionTypes(allowDeleted)
             .FirstOrDefault(x => string.Equals(x.Name, key, StringComparison.OrdinalIgnoreCase));
 
-        PropertyFormat? result = founded is null ? null : PropertyFormatMapper.MapToPublic(founded);
+        PropertyFormat? result = propertyDefinitionType is null ? null : PropertyFormatMapper.MapToPublic(propertyDefinitionType);
         return Task.FromResult(result);
     }
 
