@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using InternalModel = EPiServer.Security;
 using AccessControlEntry = Dalnonix.Cms.Contracts.V1.Content.AccessControlEntry;
 
 namespace Dalnonix.Cms.Service.V1.Content.AccessRights;
@@ -232,7 +231,7 @@ internal class DefaultAccessRightsFacade : IAccessRightsFacade
         /// A null entry list from the ACL mapper becomes an empty list. ResourceType is always
         /// Content, matching the only type the facade accepts.
         /// </summary>
-        public Dalnonix.Cms.Contracts.V1.Content.AccessRights MapToPublic(string key, InternalModel.IContentSecurityDescriptor internalAcl)
+        public Dalnonix.Cms.Contracts.V1.Content.AccessRights MapToPublic(string key, IContentSecurityDescriptor internalAcl)
         {
             return new Dalnonix.Cms.Contracts.V1.Content.AccessRights()
             {
@@ -247,7 +246,7 @@ internal class DefaultAccessRightsFacade : IAccessRightsFacade
         /// The entries are copied into a list and the target descriptor is filled in place. Success
         /// is read back from CausedProblems once mapping ends.
         /// </summary>
-        public bool MapToInternal(OperationContext context, Dalnonix.Cms.Contracts.V1.Content.AccessRights accessRights, InternalModel.IContentSecurityDescriptor internalAcl)
+        public bool MapToInternal(OperationContext context, Dalnonix.Cms.Contracts.V1.Content.AccessRights accessRights, IContentSecurityDescriptor internalAcl)
         {
             var aclMappingContext = new AccessControlListMappingContext(context, "entries")
             {

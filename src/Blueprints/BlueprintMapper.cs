@@ -57,7 +57,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
             var mappingContext = new ContentVersionMappingContext(context, string.Empty)
             {
                 ContentType = context.Public.ContentType,
-                Container = "02b151407e694ac7a7ef838cf1908458",
+                Container = SystemContent.Blueprints,
                 AllowSystemContainer = true,
                 Public = new Dalnonix.Cms.Contracts.V1.Content.ContentVersion
                 {
@@ -184,7 +184,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
             // All three mappings may record problems. They are checked together below so every
             // error is reported at once.
             var typeId = _contentTypeMapper.MapToInternal(context.Public.ContentType);
-            var parentId = _contentReferenceMapper.MapToInternal("02b151407e694ac7a7ef838cf1908458", allowHiddenContent: true, validateAccessRights: false);
+            var parentId = _contentReferenceMapper.MapToInternal(SystemContent.Blueprints, allowHiddenContent: true, validateAccessRights: false);
             var locale = _itemMapper.MapLocaleToInternal(context, context.Locale!);
 
             if (context.HasProblems)

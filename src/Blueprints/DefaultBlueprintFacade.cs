@@ -141,7 +141,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
             // to the public contract rather than the raw input.
             if (context.ReturnRepresentation)
             {
-                (context as CommandContext<Contracts.V1.Content.Blueprint>)!.Result = await GetAsync(context.Input.Key, cancellationToken);
+                context.Result = await GetAsync(context.Input.Key, cancellationToken);
             }
         }
 
@@ -180,7 +180,7 @@ namespace Dalnonix.Cms.Service.V1.Content.Blueprints
 
             if (context.ReturnRepresentation)
             {
-                (context as CommandContext<Contracts.V1.Content.Blueprint>)!.Result = await GetAsync(context.Key, cancellationToken);
+                context.Result = await GetAsync(context.Key, cancellationToken);
             }
         }
 

@@ -5,17 +5,16 @@
 using Dalnonix.Cms.Contracts.V1.Content;
 using Dalnonix.Cms.Extensions;
 using EPiServer.DataAbstraction;
-using V1Models = Dalnonix.Cms.Contracts.V1.Content;
 
 namespace Dalnonix.Cms.Service.V1.Content.Changesets;
 
 internal static class ChangesetMapper
 {
-    public static V1Models.Changeset MapToPublic(Project project)
+    public static Changeset MapToPublic(Project project)
     {
         // The public key comes from the project's Alias, and null text fields become empty
         // strings.
-        return new V1Models.Changeset
+        return new Changeset
         {
             Key = project.Alias,
             DisplayName = project.Name ?? string.Empty,
@@ -27,7 +26,7 @@ internal static class ChangesetMapper
         };
     }
 
-    public static Project MapToInternal(V1Models.Changeset changeset)
+    public static Project MapToInternal(Changeset changeset)
     {
         return new Project(changeset.Key)
         {
@@ -40,7 +39,7 @@ internal static class ChangesetMapper
     /// Only the display name is copied onto an existing project, so an update leaves its key and
     /// source unchanged.
     /// </summary>
-    public static void MapToInternal(V1Models.Changeset changeset, Project existing)
+    public static void MapToInternal(Changeset changeset, Project existing)
     {
         existing.Name = changeset.DisplayName;
     }

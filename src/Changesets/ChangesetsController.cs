@@ -33,9 +33,9 @@ internal class ChangesetsController(IChangesetFacade changesetFacade, IChangeset
     [CommaSeparatedQueryString("Sources")]
     public async Task<IActionResult> List([FromQuery] ListChangesetOptions options)
     {
-        var content = await _changesetFacade.ListAsync(options);
+        var changesets = await _changesetFacade.ListAsync(options);
 
-        return Ok(content);
+        return Ok(changesets);
     }
     [HttpGet("{key}/items/{content:contentKey}/versions/{version:contentVersion}")]
     [Produces<ChangesetItem>]

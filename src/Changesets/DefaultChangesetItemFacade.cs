@@ -256,7 +256,6 @@ internal class DefaultChangesetItemFacade : IChangesetItemFacade
             return null;
         }
 
-        var projectItem = items.First();
-        return projectItem;
+        return items.First();
     }
 }

@@ -29,9 +29,9 @@ internal class ContentSourcesController(IContentSourceFacade facade) : StandardC
     [Produces<Page<ContentSource>>]
     public async Task<IActionResult> ListAsync([FromQuery] ListOptions options, CancellationToken cancellationToken)
     {
-        var content = await _facade.ListAsync(options, cancellationToken);
+        var contentSources = await _facade.ListAsync(options, cancellationToken);
 
-        return Ok(content);
+        return Ok(contentSources);
     }
 
     [HttpPost]

@@ -133,8 +133,8 @@ internal class DefaultContentSourceFacade(ContentSourceMapper mapper, IContentSo
         // treat them as not found; a null key throws instead.
         if(key.Length > KeyMaxLength || key.Length == 0) return null;
 
-        var internalCView = await _repository.GetAsync(key, cancellationToken);
-        return internalCView == null ? null : _mapper.MapToPublic(internalCView);
+        var contentSourceModel = await _repository.GetAsync(key, cancellationToken);
+        return contentSourceModel == null ? null : _mapper.MapToPublic(contentSourceModel);
     }
 
     public async Task<IPagedEnumerable<ContentSource>> ListAsync(ListOptions options, CancellationToken cancellationToken = default)
@@ -145,8 +145,7 @@ internal class DefaultContentSourceFacade(ContentSourceMapper mapper, IContentSo
 
         // Every source is loaded from the repository and the page is cut from that list in memory
         // before mapping.
-        var publicItems = items.SlicePage(options).Select(_mapper.MapToPublic);
-        return publicItems;
+        return items.SlicePage(options).Select(_mapper.MapToPublic);
     }
 
     public async Task PatchAsync(PatchCommandContext<ContentSource> context, CancellationToken cancellationToken = default)

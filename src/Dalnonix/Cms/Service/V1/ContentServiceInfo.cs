@@ -27,7 +27,7 @@ internal static class ContentServiceInfo
     public const string PathSegment = "path";
 
     /// <summary>
-    /// Has the same "items" value as ChangesetItemsSegement.
+    /// Has the same "items" value as ChangesetItemsSegment.
     /// </summary>
     public const string ItemsSegment = "items";
     public const string AssetsSegment = "assets";
@@ -45,7 +45,7 @@ internal static class ContentServiceInfo
     public const string LocaleQueryKey = "locale";
 
     public const string ChangesetsPath = "/_cms/v1/experimental/changesets";
-    public const string ChangesetItemsSegement = "items";
+    public const string ChangesetItemsSegment = "items";
     public const string DisplayTemplatesPath = "/_cms/v1/displaytemplates";
     public const string AccessRightsPath = "/_cms/v1/experimental/accessrights";
     public const string ApprovalDefinitionsPath = "/_cms/v1/experimental/approvaldefinitions";
