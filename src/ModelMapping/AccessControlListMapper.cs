@@ -201,7 +201,7 @@ internal sealed class AccessControlListMapper
     /// </summary>
     public List<AccessControlEntry> MapToPublic(IEditableSecurityDescriptor securityDescriptor)
     {
-        var public_entries = new List<AccessControlEntry>();
+        var publicEntries = new List<AccessControlEntry>();
         foreach (var entry in securityDescriptor.Entries)
         {
             var entityType = MapSecurityEntityTypeToPublic(entry.EntityType);
@@ -220,9 +220,9 @@ internal sealed class AccessControlListMapper
                 Access = MapAccessLevelToPublic(entry.Access),
             };
 
-            public_entries.Add(aclEntry);
+            publicEntries.Add(aclEntry);
         }
-        return public_entries;
+        return publicEntries;
     }
 
     /// <summary>
@@ -236,7 +236,7 @@ internal sealed class AccessControlListMapper
             return null;
         }
 
-        var public_entries = new List<SecurityIdentity>();
+        var publicEntries = new List<SecurityIdentity>();
         foreach (var entry in securityDescriptor.Entries)
         {
             var entityType = MapSecurityEntityTypeToPublic(entry.EntityType);
@@ -252,9 +252,9 @@ internal sealed class AccessControlListMapper
                 Type = entityType,
             };
 
-            public_entries.Add(aclEntry);
+            publicEntries.Add(aclEntry);
         }
-        return public_entries;
+        return publicEntries;
     }
 
     private static SecurityIdentityType MapSecurityEntityTypeToPublic(SecurityEntityType entityType)

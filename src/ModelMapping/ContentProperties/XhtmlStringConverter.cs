@@ -43,9 +43,9 @@ internal class XhtmlStringConverter : PropertyConverter<PropertyXhtmlString, Xht
                     // HTML-decoded before mapping and re-encoded after, so entities such as &amp;
                     // in a query string survive the round trip.
                     if (_linkAttributeMatch.IsLinkAttribute(element, attribute) &&
-                        ContentLinkMapper.TryMapToInternal(FragmentHandlerHelper.HtmlDecodeAttributeValue(attribute.UnquotedValue), out var formatedLink))
+                        ContentLinkMapper.TryMapToInternal(FragmentHandlerHelper.HtmlDecodeAttributeValue(attribute.UnquotedValue), out var formattedLink))
                     {
-                        attribute.UnquotedValue = System.Web.HttpUtility.HtmlAttributeEncode(formatedLink);
+                        attribute.UnquotedValue = System.Web.HttpUtility.HtmlAttributeEncode(formattedLink);
                     }
                 }
             }
